@@ -1,0 +1,9 @@
+using System.Data;
+
+namespace DallaTor.Dentrix.DAO
+{
+    public interface IDataAccessor
+    {
+        IDbConnection GenConnection();
+    }
+}

@@ -1,0 +1,12 @@
+namespace DallaTor.Core
+{
+    public enum ESyncState
+    {
+        Undefined,
+        UnInitalized,
+        Sleeping,
+        Active,
+        Stopped,
+        Aborting
+    }
+}
