@@ -20,7 +20,27 @@ namespace DallaTor.Common.Data
         PATIENTPAYDATA = 15,
         CLINICALNOTESDATA = 16,
         LABCASEDATA = 98,
-        PLANNEDSERVICE = 99
+        PLANNEDSERVICE = 99,
+        PATIENTS,
+        APPOINTMENTS,
+        PROCLOGS,
+        ADJUSTMENTS,
+        CHARGES,
+        PAYMENTS,
+        PATIENT_PAYMENTS,
+        INSURANCE_PAYMENTS,
+        TRANSACTIONS,
+        PROVIDERS,
+        OPERATORIES,
+        STAFF,
+        INSURANCE_LINKS,
+        ACCOUNT_AGING,
+        INSURANCE_CARRIERS,
+        INSURED,
+        CLINICALNOTES,
+        PROVIDER_SCHEDULE,
+        OPERATORY_SCHEDULE,
+        PRACTICE_SCHEDULE
 
     };
 

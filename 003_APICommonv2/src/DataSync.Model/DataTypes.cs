@@ -23,7 +23,8 @@ namespace DallaTor.Common.Enums
     public enum ENoteType
     {
         Invalid = 0,
-        Clinical
+        Clinical,
+        Fail
     }
 
     public enum ESyncStatus

@@ -20,7 +20,15 @@ namespace DallaTor.Logging
             Error,
             Debug,
             Info,
-            Warn
+            Warn,
+            FATAL = Fatal,
+            ERROR = Error,
+            DEBUG = Debug,
+            INFO = Info,
+            WARN = Warn,
+            DEBUG_L = Debug,
+            Warning = Warn,
+            FATALERROR = Fatal
         }
 
         static private readonly Object _log = GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
@@ -126,7 +134,7 @@ namespace DallaTor.Logging
         /// <summary>
         /// Write text to log
         /// </summary>
-        static public void Log(object log, string logText, ELogLevel level)
+        static public void Log(object log, string logText, ELogLevel level = ELogLevel.Error)
         {
             if (IsErrorLevelEnabled(level))
             {

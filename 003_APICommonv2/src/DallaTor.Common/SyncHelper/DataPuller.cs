@@ -50,7 +50,7 @@ namespace DallaTor.Common.SyncHelper
                 int totalReceived = 0;
                 do
                 {
-                    T pendingData = webAssistant.SubmitPost<T>(endpointKey, parameters: null, jsonBody: inputs);
+                    T pendingData = webAssistant.SubmitPost<T>(endpointKey, urlparams: null, syncData: inputs);
                     pendingData.ConnectorId = connectorId;
 
                     if (pendingData.IsSuccess)
@@ -100,7 +100,7 @@ namespace DallaTor.Common.SyncHelper
         public bool SubmitBatchResponse(Type t, UpdateBatchResponseDTO batchResponse)
         {
             string url = GetBatchResponseUrl(t);
-            WebResponseBase result = webAssistant.SubmitPost<WebResponseBase>(url, parameters: null, jsonBody: batchResponse);
+            WebResponseBase result = webAssistant.SubmitPost<WebResponseBase>(url, urlparams: null, syncData: batchResponse);
             if (!result.IsSuccess)
                 Logger.Log(string.Format("Failed to submit batch response{0}{1}", Environment.NewLine, JsonHelper.ToJson(batchResponse)), Logger.ELogLevel.Error);
             else

@@ -442,7 +442,7 @@ namespace DallaTor.Core
 		        foreach (var e in Enum.GetValues(typeof(EDataTypes)))
 		        {
 			        var dtype = (EDataTypes)e;
-			        if (dtype == EDataTypes.NOT_DEFINED)
+			        if (dtype == EDataTypes.Invalid)
 				        continue;
 			        this.DoTableSync(dtype);
 			        if (this.State == ESyncState.Aborting) return;
@@ -454,7 +454,7 @@ namespace DallaTor.Core
 		        foreach (var p in ptypes)
 		        {
 			        var dType = (EDataTypes) int.Parse(p);
-			        if (dType == EDataTypes.NOT_DEFINED)
+			        if (dType == EDataTypes.Invalid)
 				        continue;
 			        this.DoTableSync(dType);
 			        if (this.State == ESyncState.Aborting) break;
@@ -477,20 +477,20 @@ namespace DallaTor.Core
         {
             switch (dataType)
             {
-                case EDataTypes.PATIENTS:
-                case EDataTypes.TRANSACTIONS:
-                case EDataTypes.PROVIDER:
-                case EDataTypes.OPERATORY:
-                case EDataTypes.APPOINTMENT:
-                case EDataTypes.PATADJUSTMENTS:
-                case EDataTypes.PATIENTCHARGES:
-                case EDataTypes.ACCOUNTAGING:
-                case EDataTypes.INSURANCECARRIERS:
-                case EDataTypes.INSUREDS:
-                case EDataTypes.INSURANCEPAYMENTS:
-                case EDataTypes.PATIENTPAYMENT:
-					case EDataTypes.STAFF:
-	                case EDataTypes.NOTE:
+                case EDataTypes.Patient:
+                case EDataTypes.ServicesComplete:
+                case EDataTypes.Provider:
+                case EDataTypes.Operatory:
+                case EDataTypes.Appointment:
+                case EDataTypes.Adjustments:
+                case EDataTypes.ChargeRecords:
+                case EDataTypes.AccountAging:
+                case EDataTypes.Insurance:
+                case EDataTypes.Insured:
+                case EDataTypes.InsurancePayment:
+                case EDataTypes.PatientPayment:
+					case EDataTypes.Staff:
+	                case EDataTypes.ClinicalNotes:
 		                DoDataSync(dataType);
 		                break;
 	                default:
@@ -501,7 +501,7 @@ namespace DallaTor.Core
 
         private void DoDataSync(EDataTypes dataType)
         {
-	        if (dataType == EDataTypes.NOT_DEFINED) return;
+	        if (dataType == EDataTypes.Invalid) return;
 	        Logger.Log(_log, string.Format("Processing data for type[{0}]", dataType), Logger.ELogLevel.INFO);
 
             this.BuildBatcher(dataType);
@@ -692,35 +692,34 @@ namespace DallaTor.Core
             {
                 switch (dataType)
                 {
-                    case EDataTypes.PATIENTS:
+                    case EDataTypes.Patient:
                         existingIdsList.ForEach(i => retv.Add(new DeletePatientDTO(i) { PracticeID = clinic }));
                         break;
-                    case EDataTypes.TRANSACTIONS:
-                    case EDataTypes.REINSPROCEDURECODE:
+                    case EDataTypes.ServicesComplete:
                         existingIdsList.ForEach(i => retv.Add(new DeleteProcedureDTO(i) { PracticeID = clinic }));
                         break;
-                    case EDataTypes.APPOINTMENT:
+                    case EDataTypes.Appointment:
                         existingIdsList.ForEach(i => retv.Add(new DeleteAppointmentDTO(i) { PracticeID = clinic }));
                         break;
-                    case EDataTypes.INSURANCEPAYMENTS:
+                    case EDataTypes.InsurancePayment:
                         existingIdsList.ForEach(i => retv.Add(new DeleteInsurancePaymentDTO(i) { PracticeID = clinic }));
                         break;
-                    case EDataTypes.PATIENTPAYMENT:
+                    case EDataTypes.PatientPayment:
                         existingIdsList.ForEach(i => retv.Add(new DeletePaymentDTO(i) { PracticeID = clinic }));
                         break;
-                    case EDataTypes.PATADJUSTMENTS:
+                    case EDataTypes.Adjustments:
                         existingIdsList.ForEach(i => retv.Add(new DeleteAdjustmentDTO(i) { PracticeID = clinic }));
                         break;
-                    case EDataTypes.PATIENTCHARGES:
+                    case EDataTypes.ChargeRecords:
                         existingIdsList.ForEach(i => retv.Add(new DeleteChargeDTO(i) { PracticeID = clinic }));
                         break;
-                    case EDataTypes.INSURANCECARRIERS:
+                    case EDataTypes.Insurance:
                         existingIdsList.ForEach(i => retv.Add(new DeleteInsuranceDTO(i) { PracticeID = clinic }));
                         break;
-                    case EDataTypes.INSUREDS:
+                    case EDataTypes.Insured:
                         existingIdsList.ForEach(i => retv.Add(new DeleteInsuredDTO(i) { PracticeID = clinic }));
                         break;
-                    case EDataTypes.NOTE:
+                    case EDataTypes.ClinicalNotes:
                         existingIdsList.ForEach(i => retv.Add(new DeleteNoteDto(i, ENoteType.Fail) { PracticeID = clinic })); // note type will default to clinical post web turn around.
                         break;
                 }
@@ -731,36 +730,34 @@ namespace DallaTor.Core
         {
             switch (dataType)
             {
-                case EDataTypes.PATIENTS:
-                    return EDataRangeType.PATIENT.ToString();
-                case EDataTypes.STAFF:
+                case EDataTypes.Patient:
+                    return EDataRangeType.PATIENTS.ToString();
+                case EDataTypes.Staff:
                     return EDataRangeType.STAFF.ToString();
-                case EDataTypes.NOTE:
-                    return EDataRangeType.NOTE.ToString();
-                case EDataTypes.APPOINTMENT:
-                    return EDataRangeType.APPOINTMENT.ToString();
-                case EDataTypes.OPERATORY:			//treatment rooms
-                    return EDataRangeType.OPERATORY.ToString();
-                case EDataTypes.PROVIDER:           //doctors
-                    return EDataRangeType.PROVIDER.ToString();
-                case EDataTypes.TRANSACTIONS:          //Procedures
-                    return EDataRangeType.PROCEDURE.ToString();
-                case EDataTypes.PATADJUSTMENTS:
-                    return EDataRangeType.ADJUSTMENT.ToString();
-                case EDataTypes.ACCOUNTAGING:
-                    return EDataRangeType.ACCOUNTAGING.ToString();
-                case EDataTypes.PATIENTCHARGES:
-                    return EDataRangeType.CHARGE.ToString();
-                case EDataTypes.REINSPROCEDURECODE:   //ProcedureCodes
-                    return EDataRangeType.REINSPROCEDURECODE.ToString(); 
-                case EDataTypes.INSURANCECARRIERS:   //Carriers
-                    return EDataRangeType.CARRIER.ToString();
-                case EDataTypes.INSUREDS:    //InsuredLink
-                    return EDataRangeType.INSUREDLINK.ToString();
-                case EDataTypes.PATIENTPAYMENT:
-                    return EDataRangeType.PAYMENT.ToString();
-                case EDataTypes.INSURANCEPAYMENTS:
-                    return EDataRangeType.INSURANCEPAYMENT.ToString();
+                case EDataTypes.ClinicalNotes:
+                    return EDataRangeType.CLINICALNOTES.ToString();
+                case EDataTypes.Appointment:
+                    return EDataRangeType.APPOINTMENTS.ToString();
+                case EDataTypes.Operatory:			//treatment rooms
+                    return EDataRangeType.OPERATORIES.ToString();
+                case EDataTypes.Provider:           //doctors
+                    return EDataRangeType.PROVIDERS.ToString();
+                case EDataTypes.ServicesComplete:          //Procedures
+                    return EDataRangeType.PROCLOGS.ToString();
+                case EDataTypes.Adjustments:
+                    return EDataRangeType.ADJUSTMENTS.ToString();
+                case EDataTypes.AccountAging:
+                    return EDataRangeType.ACCOUNT_AGING.ToString();
+                case EDataTypes.ChargeRecords:
+                    return EDataRangeType.CHARGES.ToString();
+                case EDataTypes.Insurance:   //Carriers
+                    return EDataRangeType.INSURANCE_CARRIERS.ToString();
+                case EDataTypes.Insured:    //InsuredLink
+                    return EDataRangeType.INSURED.ToString();
+                case EDataTypes.PatientPayment:
+                    return EDataRangeType.PATIENT_PAYMENTS.ToString();
+                case EDataTypes.InsurancePayment:
+                    return EDataRangeType.INSURANCE_PAYMENTS.ToString();
             }
             return dataType.ToString();
         }
@@ -770,46 +767,46 @@ namespace DallaTor.Core
 
             switch (dataType)
             {
-                case EDataTypes.INSURANCEPAYMENTS:
+                case EDataTypes.InsurancePayment:
                     this.ProcessResult<InsurancePaymentDto, InsurancePayment>(dataType, batchSync, response);
                     break;
-                case EDataTypes.PATIENTS:
+                case EDataTypes.Patient:
                     this.ProcessResult<PatientDTO, Patient>(dataType, batchSync, response);
                     break;
-                case EDataTypes.PROVIDER:
+                case EDataTypes.Provider:
                     this.ProcessResult<ProviderDTO, Provider>(dataType, batchSync, response);
                     break;
-                case EDataTypes.STAFF:
+                case EDataTypes.Staff:
                     this.ProcessResult<ProviderDTO, Provider>(dataType, batchSync, response);
                     break;
-                case EDataTypes.OPERATORY:
+                case EDataTypes.Operatory:
                     this.ProcessResult<OperatoryDTO, Room>(dataType, batchSync, response);
                     break;
-                case EDataTypes.APPOINTMENT:
+                case EDataTypes.Appointment:
                     this.ProcessResult<AppointmentDTO, Appointment>(dataType, batchSync, response);
                     break;
-                case EDataTypes.TRANSACTIONS:
+                case EDataTypes.ServicesComplete:
                     this.ProcessResult<ProcedureDTO, Transaction>(dataType, batchSync, response);
                     break;
-                case EDataTypes.INSURANCECARRIERS:
+                case EDataTypes.Insurance:
                     this.ProcessResult<InsuranceCarrierDto, InsuranceCarrier>(dataType, batchSync, response);
                     break;
-                case EDataTypes.INSUREDS:
+                case EDataTypes.Insured:
                     this.ProcessResult<InsuredLinkDto, InsuranceLink>(dataType, batchSync, response);
                     break;
-                case EDataTypes.PATADJUSTMENTS:
+                case EDataTypes.Adjustments:
                     this.ProcessResult<PatientAdjustmentDto, Adjustment>(dataType, batchSync, response);
                     break;
-                case EDataTypes.ACCOUNTAGING:
+                case EDataTypes.AccountAging:
                     this.ProcessResult<AccountAgingDto, AccountAging>(dataType, batchSync, response);
                     break;
-                case EDataTypes.PATIENTCHARGES:
+                case EDataTypes.ChargeRecords:
                     this.ProcessResult<ChargeDto, Charge>(dataType, batchSync, response);
                     break;
-                case EDataTypes.PATIENTPAYMENT:
+                case EDataTypes.PatientPayment:
                     this.ProcessResult<PatientPaymentDto, PatientPayment>(dataType, batchSync, response);
                     break;
-                case EDataTypes.NOTE:
+                case EDataTypes.ClinicalNotes:
                     this.ProcessResult<NoteDto, Note>(dataType, batchSync, response);
                     break;
                 default:
@@ -825,33 +822,33 @@ namespace DallaTor.Core
             resp.Error = string.Format("Unsupported data type: {0}, args: {1}", dataType, args);
             switch (dataType)
             {
-                case EDataTypes.PATIENTS:
+                case EDataTypes.Patient:
                     return this.pluginWrapper.GetPatients(args);
-                case EDataTypes.PROVIDER:
+                case EDataTypes.Provider:
                     return this.pluginWrapper.GetProviders(args);
-                case EDataTypes.OPERATORY:
+                case EDataTypes.Operatory:
                     return this.pluginWrapper.GetRooms(args);
-                case EDataTypes.APPOINTMENT:
+                case EDataTypes.Appointment:
                     return this.pluginWrapper.GetAppointments(args);
-                case EDataTypes.TRANSACTIONS:
+                case EDataTypes.ServicesComplete:
                     return this.pluginWrapper.GetTransactions(args);
-                case EDataTypes.STAFF:
+                case EDataTypes.Staff:
                     return pluginWrapper.GetStaff(args);
-                case EDataTypes.INSURANCECARRIERS:
+                case EDataTypes.Insurance:
                     return pluginWrapper.GetInsurance(args);
-                case EDataTypes.INSUREDS:
+                case EDataTypes.Insured:
                     return pluginWrapper.GetInsured(args);
-                case EDataTypes.PATADJUSTMENTS:
+                case EDataTypes.Adjustments:
                     return pluginWrapper.GetAdjustments(args);
-                case EDataTypes.PATIENTPAYMENT:
+                case EDataTypes.PatientPayment:
                     return pluginWrapper.GetPatientPayments(args);
-                case EDataTypes.PATIENTCHARGES:
+                case EDataTypes.ChargeRecords:
                     return pluginWrapper.GetPatientCharges(args);
-                case EDataTypes.ACCOUNTAGING:
+                case EDataTypes.AccountAging:
                     return pluginWrapper.GetAccountAging(args);
-                case EDataTypes.INSURANCEPAYMENTS:
+                case EDataTypes.InsurancePayment:
                     return pluginWrapper.GetInsurancePayments(args);
-	            case EDataTypes.NOTE:
+	            case EDataTypes.ClinicalNotes:
 		            return pluginWrapper.GetClinicalNotes(args);
             }
             return resp;
@@ -976,43 +973,43 @@ namespace DallaTor.Core
             var dataConfig = string.Empty;
             switch (type)
             {
-                case EDataTypes.PATIENTS:
+                case EDataTypes.Patient:
                     dataConfig = "LastPatientSync";
                     break;
-                case EDataTypes.TRANSACTIONS:
+                case EDataTypes.ServicesComplete:
                     dataConfig = "LastProcedureSync";
                     break;
-                case EDataTypes.APPOINTMENT:
+                case EDataTypes.Appointment:
                     dataConfig = "LastAppointmentSync";
                     break;
-                case EDataTypes.PROVIDER:
+                case EDataTypes.Provider:
                     dataConfig = "LastProviderSync";
                     break;
-                case EDataTypes.OPERATORY:
+                case EDataTypes.Operatory:
                     dataConfig = "LastProviderSync";
                     break;
-                case EDataTypes.INSURANCECARRIERS:
+                case EDataTypes.Insurance:
                     dataConfig = "LastInsuranceCarrierSyncTime";
                     break;
-                case EDataTypes.INSUREDS:
+                case EDataTypes.Insured:
                     dataConfig = "LastInsuredSyncTime";
                     break;
-                case EDataTypes.ACCOUNTAGING:
+                case EDataTypes.AccountAging:
                     dataConfig = "LastAccountAgingSyncTime";
                     break;
-                case EDataTypes.PATADJUSTMENTS:
+                case EDataTypes.Adjustments:
                     dataConfig = "LastAdjustmentSyncTime";
                     break;
-                case EDataTypes.PATIENTCHARGES:
+                case EDataTypes.ChargeRecords:
                     dataConfig = "LastChargeSyncTime";
                     break;
-                case EDataTypes.INSURANCEPAYMENTS:
+                case EDataTypes.InsurancePayment:
                     dataConfig = "LastInsPaySyncTime";
                     break;
-                case EDataTypes.PATIENTPAYMENT:
+                case EDataTypes.PatientPayment:
                     dataConfig = "LastPatientPaySyncTime";
                     break;
-	            case EDataTypes.NOTE:
+	            case EDataTypes.ClinicalNotes:
 		            dataConfig = "LastClinicalNotesSyncTime";
 		            break;
             }

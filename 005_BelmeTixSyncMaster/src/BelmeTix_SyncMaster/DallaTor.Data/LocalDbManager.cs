@@ -88,7 +88,7 @@ namespace DallaTor.Data
                     {
                         var commandList = GetCreateTableCommands();
                         commandList.AddRange(GetAlterTableCommands());
-                        commandList.Add("CREATE TABLE IF NOT EXISTS `SETTINGS` (`SETTINGKEY` VARCHAR(100) NOT NULL, `SETTINGVALUE` VARCHAR(500) NULL)");
+                        commandList.Add("CREATE TABLE IF NOT EXISTS `SETTINGS` (`SETTINGKEY` VARCHAR(100) NOT NULL PRIMARY KEY, `SETTINGVALUE` VARCHAR(500) NULL)");
 
                         conn.Open();
                         foreach (var command in commandList)
@@ -149,31 +149,31 @@ namespace DallaTor.Data
         {
             switch (dateType)
             {
-                case EDataTypes.EdtPatient:
+                case EDataTypes.Patient:
                     return Table_Patient;
-                case EDataTypes.EdtProcedures:
+                case EDataTypes.ServicesComplete:
                     return Table_Transaction;
-                case EDataTypes.EdtAppointment:
+                case EDataTypes.Appointment:
                     return Table_Appointment;
-                case EDataTypes.EdtProvider:
+                case EDataTypes.Provider:
                     return Table_Provider;
-                case EDataTypes.EdtOperatory:
+                case EDataTypes.Operatory:
                     return Table_Operatory;
-                case EDataTypes.EdtAccountAging:
+                case EDataTypes.AccountAging:
                     return Table_AccountAging;
-                case EDataTypes.EdtPatientPayment:
+                case EDataTypes.PatientPayment:
                     return Table_PatientPayment;
-                case EDataTypes.EdtAdjustments:
+                case EDataTypes.Adjustments:
                     return Table_Adjustment;
-                case EDataTypes.EdtInsurancePayment:
+                case EDataTypes.InsurancePayment:
                     return Table_InsurancePayment;
-                case EDataTypes.EdtCharge:
+                case EDataTypes.ChargeRecords:
                     return Table_Charges;
-                case EDataTypes.EdtInsurance:
+                case EDataTypes.Insurance:
                     return Table_Insurance;
-                case EDataTypes.EdtInsuredLink:
+                case EDataTypes.Insured:
                     return Table_Insured;
-                case EDataTypes.EdtNotes:
+                case EDataTypes.ClinicalNotes:
                     return Table_ClinicalNotes;
                 default:
                     throw new NotSupportedException("Table could not be located for input type: " + dateType.ToString());
@@ -241,7 +241,7 @@ namespace DallaTor.Data
                         if (sincedSinceDate.HasValue)
                         {
                             command.CommandText += " AND AutoModifiedTimestamp >= @SINCEDATE";
-                            command.Parameters.Add(BuildCommandParamter(command, "@SINCEDATE", sincedSinceDate.Value.ToString("yyyy/MM/dd"), ParameterDirection.Input));
+                            command.Parameters.Add(BuildCommandParamter(command, "@SINCEDATE", sincedSinceDate.Value.ToString("yyyy-MM-dd"), ParameterDirection.Input));
                         }
                         var rdr = command.ExecuteReader();
                         
@@ -301,33 +301,33 @@ namespace DallaTor.Data
         {
             switch (type)
             {
-                case EDataTypes.EdtPatient:
+                case EDataTypes.Patient:
                     return Table_Patient;
-                case EDataTypes.EdtProvider:
+                case EDataTypes.Provider:
                     return Table_Provider;
-                case EDataTypes.EdtStaff:
+                case EDataTypes.Staff:
                     return Table_Staff;
-                case EDataTypes.EdtOperatory:
+                case EDataTypes.Operatory:
                     return Table_Operatory;
-                case EDataTypes.EdtAppointment:
+                case EDataTypes.Appointment:
                     return Table_Appointment;
-                case EDataTypes.EdtProcedures:
+                case EDataTypes.ServicesComplete:
                     return Table_Transaction;
-                case EDataTypes.EdtAdjustments:
+                case EDataTypes.Adjustments:
                     return Table_Adjustment;
-                case EDataTypes.EdtAccountAging:
+                case EDataTypes.AccountAging:
                     return Table_AccountAging;
-                case EDataTypes.EdtPatientPayment:
+                case EDataTypes.PatientPayment:
                     return Table_PatientPayment;
-                case EDataTypes.EdtInsurancePayment:
+                case EDataTypes.InsurancePayment:
                     return Table_InsurancePayment;
-                case EDataTypes.EdtCharge:
+                case EDataTypes.ChargeRecords:
                     return Table_Charges;
-                case EDataTypes.EdtInsurance:
+                case EDataTypes.Insurance:
                     return Table_Insurance;
-                case EDataTypes.EdtInsuredLink:
+                case EDataTypes.Insured:
                     return Table_Insured;
-                case EDataTypes.EdtNotes:
+                case EDataTypes.ClinicalNotes:
                     return Table_ClinicalNotes;
                 default:
                     throw new InvalidOperationException(string.Format("DataType[{0}] not supported by Sync Database", type));
@@ -588,43 +588,43 @@ namespace DallaTor.Data
         {
             switch (response.DataType)
             {
-                case EDataTypes.EdtProcedures:
+                case EDataTypes.ServicesComplete:
                     UpdateDatabaseEntry<ProcedureDTO>(response, conn, transaction, id, status, response.DataType);
                     break;
-                case EDataTypes.EdtPatient:
+                case EDataTypes.Patient:
                     UpdateDatabaseEntry<PatientDTO>(response, conn, transaction, id, status, response.DataType);
                     break;
-                case EDataTypes.EdtProvider:
+                case EDataTypes.Provider:
                     UpdateDatabaseEntry<ProviderDTO>(response, conn, transaction, id, status, response.DataType);
                     break;
-                case EDataTypes.EdtAppointment:
+                case EDataTypes.Appointment:
                     UpdateDatabaseEntry<AppointmentDTO>(response, conn, transaction, id, status, response.DataType);
                     break;
-                case EDataTypes.EdtOperatory:
+                case EDataTypes.Operatory:
                     UpdateDatabaseEntry<OperatoryDTO>(response, conn, transaction, id, status, response.DataType);
                     break;
-                case EDataTypes.EdtInsurancePayment:
+                case EDataTypes.InsurancePayment:
                     UpdateDatabaseEntry<InsurancePaymentDto>(response, conn, transaction, id, status, response.DataType);
                     break;
-                case EDataTypes.EdtAdjustments:
+                case EDataTypes.Adjustments:
                     UpdateDatabaseEntry<PatientAdjustmentDto> (response, conn, transaction, id, status, response.DataType);
                     break;
-                case EDataTypes.EdtPatientPayment:
+                case EDataTypes.PatientPayment:
                     UpdateDatabaseEntry<PatientPaymentDto>(response, conn, transaction, id, status, response.DataType);
                     break;
-                case EDataTypes.EdtCharge:
+                case EDataTypes.ChargeRecords:
                     UpdateDatabaseEntry<ChargeDto>(response, conn, transaction, id, status, response.DataType);
                     break;
-                case EDataTypes.EdtAccountAging:
+                case EDataTypes.AccountAging:
                     UpdateDatabaseEntry<AccountAgingDto>(response, conn, transaction, id, status, response.DataType);
                     break;
-                case EDataTypes.EdtInsurance:
+                case EDataTypes.Insurance:
                     UpdateDatabaseEntry<InsuranceCarrierDto>(response, conn, transaction, id, status, response.DataType);
                     break;
-                case EDataTypes.EdtInsuredLink:
+                case EDataTypes.Insured:
                     UpdateDatabaseEntry<InsuredLinkDto>(response, conn, transaction, id, status, response.DataType);
                     break;
-                case EDataTypes.EdtNotes:
+                case EDataTypes.ClinicalNotes:
                     UpdateDatabaseEntry<NoteDto>(response, conn, transaction, id, status, response.DataType);
                     break;
                 default:
@@ -664,6 +664,17 @@ namespace DallaTor.Data
         #endregion
 
         #region INTERNAL METHODS
+
+        /// <summary>
+        /// Find the uploaded object with the given identifier and record its sync status
+        /// </summary>
+        private void UpdateDatabaseEntry<T>(WebResponseSet response, IDbConnection conn, IDbTransaction transaction, int id, ERecordSyncStatus status, EDataTypes dataType)
+            where T : BaseDTO
+        {
+            var dto = response.UploadObjects.OfType<T>().FirstOrDefault(o => o.Identifier == id);
+            if (dto != null)
+                UpdateDtoDatabaseEntry(conn, transaction, status, dto, dataType);
+        }
 
         /// <summary>
         /// Create and insert new database record with the sync status as success or fail
