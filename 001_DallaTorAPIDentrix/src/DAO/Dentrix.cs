@@ -237,6 +237,80 @@ namespace DallaTor.Dentrix
     }
 
     /// <summary>
+    ///  Checks which of the given ids no longer exist in Dentrix
+    /// </summary>
+    /// <param name="inputArgs">"[data range type]:[id],[id],..."</param>
+    /// <returns>comma separated ids that are gone, null when none are</returns>
+    public string ValidateRecords(string inputArgs)
+    {
+      ApiResponse replyItem = new ApiResponse();
+      try
+      {
+        string[] args = CleanArgs(inputArgs).Split(':');
+        EDataRangeType rangeType = (EDataRangeType)Enum.Parse(typeof(EDataRangeType), args[0]);
+        List<int> checkIds = args[1].Split(',').Select(id => Convert.ToInt32(id)).ToList();
+
+        List<int> existing = null;
+        switch (rangeType)
+        {
+          case EDataRangeType.PATIENTS:
+            existing = GetExistingIds(new PatientDAO(GetConfiguration()));
+            break;
+          case EDataRangeType.APPOINTMENTS:
+            existing = GetExistingIds(new AppointmentDAO(sqlHelper, GetConfiguration()));
+            break;
+          case EDataRangeType.PROVIDERS:
+            existing = GetExistingIds(new ProviderDAO(GetConfiguration()));
+            break;
+          case EDataRangeType.STAFF:
+            existing = GetExistingIds(new StaffDao(GetConfiguration()));
+            break;
+          case EDataRangeType.OPERATORIES:
+            existing = GetExistingIds(new OperatoryDAO(GetConfiguration()));
+            break;
+          case EDataRangeType.PROCLOGS:
+          case EDataRangeType.TRANSACTIONS:
+            existing = GetExistingIds(new ProcedureDAO(GetConfiguration()));
+            break;
+          case EDataRangeType.ADJUSTMENTS:
+            existing = GetExistingIds(new AdjustmentDao(GetConfiguration()));
+            break;
+          case EDataRangeType.CHARGES:
+            existing = GetExistingIds(new ChargeDao(GetConfiguration()));
+            break;
+          case EDataRangeType.PATIENT_PAYMENTS:
+            existing = GetExistingIds(new PatientPaymentDao(GetConfiguration()));
+            break;
+          case EDataRangeType.INSURANCE_PAYMENTS:
+            existing = GetExistingIds(new InsurancePaymentDao(GetConfiguration()));
+            break;
+          case EDataRangeType.ACCOUNT_AGING:
+            existing = GetExistingIds(new AccountAgingDao(GetConfiguration()));
+            break;
+        }
+
+        //types without delete support report nothing as gone
+        List<int> gone = existing == null ? new List<int>() : checkIds.Except(existing).ToList();
+        replyItem.Count = gone.Count;
+        replyItem.Results = gone.Count > 0 ? string.Join(",", gone) : null;
+        replyItem.Error = "OK";
+      }
+      catch (Exception ex)
+      {
+        Logger.Log(logger, $"Failed to validate records in Dentrix[{inputArgs}]: {ex.Message}", Logger.ELogLevel.ERROR);
+        Logger.Log(logger, $"Failed to validate records in Dentrix[{inputArgs}]: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        replyItem.Error = $"Failed to validate records in Dentrix[{inputArgs}]: {ex.Message}";
+      }
+
+      return replyItem.ToJson();
+    }
+
+    private List<int> GetExistingIds<T>(IBaseDAO<T> dao) where T : DataObjectBase
+    {
+      return dao.SupportDeletes() ? dao.ExecuteIdentityOnlySelect(accessor) : null;
+    }
+
+    /// <summary>
     /// Gets the a Dentrix Query with the provided data range type.Gets the name of the data range.
     /// </summary>
     /// <param name="rangeType">Type of the range.</param>

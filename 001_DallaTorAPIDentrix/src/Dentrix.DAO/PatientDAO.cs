@@ -17,7 +17,7 @@ namespace DallaTor.Dentrix.DAO
 {
    public class PatientDAO : BaseDAO<Patient>, IDataQueryable
    {
-      private static Logger logger = Logger.GetLogger(typeof(PatientDAO));
+      private static Logger logger = new Logger(typeof(PatientDAO));
 
       public override string RowIdentiferColumnName
       {
@@ -153,7 +153,7 @@ FROM
          }
          catch (Exception ex)
          {
-            logger.Log(string.Format("Failed to populate patient record from db: {0}", ex.Message), Logger.ELogLevel.Error);
+            logger.LogMessage(string.Format("Failed to populate patient record from db: {0}", ex.Message), Logger.ELogLevel.Error);
             return null;
          }
       }
@@ -238,15 +238,15 @@ FROM
             {
                OdbcError error = ex.Errors.Count > 0 ? ex.Errors[0] : null;
                FailureMessage = string.Format("Error was encountered writing patient: [{0}]{1}", error == null ? ex.ErrorCode : error.NativeError, error == null ? ex.Message : error.Message);
-               logger.Log(FailureMessage, Logger.ELogLevel.Error);
-               logger.Log(string.Format("{0}: {1}", FailureMessage, ex.StackTrace), Logger.ELogLevel.Debug);
-               logger.Log(string.Format("Dentrix Exception Code Encountered: {0}", EncryptionHelper.ProtectString(JsonHelper.ToJson(pat))), Logger.ELogLevel.Debug);
+               logger.LogMessage(FailureMessage, Logger.ELogLevel.Error);
+               logger.LogMessage(string.Format("{0}: {1}", FailureMessage, ex.StackTrace), Logger.ELogLevel.Debug);
+               logger.LogMessage(string.Format("Dentrix Exception Code Encountered: {0}", EncryptionHelper.ProtectString(JsonHelper.ToJson(pat))), Logger.ELogLevel.Debug);
             }
             catch (Exception ex)
             {
                FailureMessage = string.Format("Error was encountered writing patient: {0}", ex.Message);
-               logger.Log(FailureMessage, Logger.ELogLevel.Error);
-               logger.Log(string.Format("{0}: {1}", FailureMessage, ex.StackTrace), Logger.ELogLevel.Debug);
+               logger.LogMessage(FailureMessage, Logger.ELogLevel.Error);
+               logger.LogMessage(string.Format("{0}: {1}", FailureMessage, ex.StackTrace), Logger.ELogLevel.Debug);
             }
          }
          conn.Close();
@@ -294,7 +294,7 @@ FROM
          }
          catch (Exception ex)
          {
-            logger.Log(string.Format("Failed to generate xml (error: {0}) for object of type {1}", ex.Message, 1), Logger.ELogLevel.Error);
+            logger.LogMessage(string.Format("Failed to generate xml (error: {0}) for object of type {1}", ex.Message, 1), Logger.ELogLevel.Error);
             throw;
          }
       }

@@ -5,6 +5,13 @@ namespace DallaTor.Common.Data
 {
     public class Provider:DataObjectBase
     {
+        public enum EProviderType
+        {
+            Dentist,
+            Specialist,
+            Staff
+        }
+
         public string ProviderID { get; set; }
         public int IdNumber { get; set; }
         public string Name2 { get { return LastName; } set { LastName = value; } }
@@ -16,7 +23,7 @@ namespace DallaTor.Common.Data
         public int Status { get; set; }
         public bool IsNonPerson { get; set; }
         public int ProviderClass { get; set; }
-        public int ProviderType { get; set; }
+        public EProviderType ProviderType { get; set; }
         public string Address1 { get; set; }
         public string Address2 { get; set; }
         public string City { get; set; }
@@ -60,7 +67,7 @@ namespace DallaTor.Common.Data
             provider.IsInactive = Status == 1 ? true : false; 
             provider.ProviderClass = ProviderClass;
             provider.ProviderId = ProviderID;
-            provider.ProviderType = ProviderType;
+            provider.ProviderType = (int)ProviderType;
             provider.IsInactive = IsInactive;
             if (!string.IsNullOrWhiteSpace(Email))
             {

@@ -6,23 +6,28 @@ namespace DallaTor.Common.DTO
 {
     public class AppointmentDTO : BaseDTO
     {
-        public int AppointmentId { get; set; }
-        public DateTime AppointmentDate { get; set; }
-        public DateTime AppointmentStart { get; set; }
-        public int AppointmentLength { get; set; }
+        public int? AppointmentId { get; set; }
+        public DateTime? AppointmentDate { get; set; }
+        public DateTime? AppointmentStart { get; set; }
+        public int? AppointmentLength { get; set; }
         public string OperatoryId { get; set; }
         public string ProviderId { get; set; }
         public string StaffId { get; set; }
         public bool AmountOverriden { get; set; }
         public decimal Amount { get; set; }
-        public int PatientId { get; set; }
+        public int? PatientId { get; set; }
+        public int? StatusId { get; set; }
         public string AppointmentReason { get; set; }
         public NewPatientInfoDTO NewPatientInfo { get; set; }
         public List<string> AdaCodes { get; set; }
 
         public List<int> TxProcs { get; set; }
 
-        public override int Identifier => this.AppointmentId;
+        public AppointmentDTO OriginalDetail { get; set; }
+        public bool Deleted { get; set; }
+        public string AppendNote { get; set; }
+
+        public override int Identifier => this.AppointmentId ?? 0;
 
         public AppointmentDTO()
         {

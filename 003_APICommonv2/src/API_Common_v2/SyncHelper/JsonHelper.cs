@@ -4,7 +4,7 @@ using System.Web.Script.Serialization;
 
 namespace DallaTor.Common.Helpers
 {
-    public class JsonHelper
+    public static class JsonHelper
     {
         private static object logger = Logger.GetLogger(typeof(JsonHelper));
         static JavaScriptSerializer javaScriptSerializer = null;
@@ -22,7 +22,7 @@ namespace DallaTor.Common.Helpers
             }
         }
 
-        public static T FromJson<T>(string inputString) where T : class
+        public static T FromJson<T>(this string inputString) where T : class
         {
             try
             {
@@ -37,7 +37,7 @@ namespace DallaTor.Common.Helpers
             }
         }
 
-        public static string ToJson(object inputObject)
+        public static string ToJson(this object inputObject)
         {
             return ScriptSerializer.Serialize(inputObject);
         }

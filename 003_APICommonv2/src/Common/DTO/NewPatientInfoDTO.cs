@@ -16,5 +16,13 @@ namespace DallaTor.Common.DTO
             this.PhoneNumbers = new List<Phone>();
             this.EmailAdresses = new List<string>();
         }
+
+        /// <summary>
+        /// A new patient needs a name and a way to be reached
+        /// </summary>
+        public bool HasRequiredPatientInformation()
+        {
+            return !string.IsNullOrWhiteSpace(PatientName) && (PhoneNumbers.Count > 0 || EmailAdresses.Count > 0);
+        }
     }
 }

@@ -7,11 +7,11 @@ namespace DallaTor.Common.DTO
     public class PatientDTO : BaseDTO
     {
         public int rl_id { get; set; }
-        public override int Identifier => patid;
+        public override int Identifier => patid ?? 0;
 
-        public int patid { get; set; }
+        public int? patid { get; set; }
         public string patguid { get; set; }
-        public int guarid { get; set; }
+        public int? guarid { get; set; }
         public bool isguar => patid == guarid;
         public byte gender { get; set; }
         public bool isinssubscriber { get; set; }
@@ -25,6 +25,8 @@ namespace DallaTor.Common.DTO
         public string firstname { get; set; }
         public string lastname { get; set; }
         public string middlename { get; set; }
+        public string prefname { get; set; }
+        public string salutation { get; set; }
         public List<Address> addresses { get; set; }
         public List<Phone> phonenumbers { get; set; }
         public List<string> emails { get; set; }

@@ -11,7 +11,10 @@ namespace DallaTor.Common.DTO
             Mobile,
             Work,
             Fax,
-            Other
+            Other,
+            Unknown,
+            Cell,
+            WorkPhoneExt
         }
 
         public EPhoneType PhoneType { get; set; }

@@ -10,7 +10,7 @@ using System.Data.Odbc;
 
 namespace DallaTor.Data
 {
-	public class SqlHelper
+	public class SqlHelper : IQueryHelper
 	{
 		private static object logger = Logger.GetLogger(typeof(SqlHelper));
 		public const string LastModeParamIdentifier = "@lastModDate";
@@ -98,7 +98,7 @@ namespace DallaTor.Data
 			return queryText;
 		}
 
-		public List<DataObjectBase> GetDataObjects<T>(GetConnectionDelegate getConnection, IDataQueryable instanceHelper, string args) where T : DataObjectBase
+		public List<DataObjectBase> GetDataObjects<T>(GetConnectionDelegate getConnection, IDataQueryable instanceHelper, string args = null) where T : DataObjectBase
 		{
 			List<DataObjectBase> list = new List<DataObjectBase>();
 			args = (args == null) ? string.Empty : args.ToUpper();
@@ -193,7 +193,7 @@ namespace DallaTor.Data
 
 		}
 
-		public List<Dictionary<string, object>> GetDataFromQuery(GetConnectionDelegate getConnection, string queryText, List<Tuple<string, object>> queryParams)
+		public List<Dictionary<string, object>> GetDataFromQuery(GetConnectionDelegate getConnection, string queryText, List<Tuple<string, object>> queryParams = null)
 		{
 			List<Dictionary<string, object>> list = new List<Dictionary<string, object>>();
 			try
@@ -248,6 +248,35 @@ namespace DallaTor.Data
 			}
 			return list;
 		}
+
+		/// <summary>
+		/// Runs a select on the caller's open connection and adds the populated records to the results
+		/// </summary>
+		public void ExecuteSelect<T>(IDataQueryable instanceHelper, List<DataObjectBase> results, List<Tuple<string, object>> queryParams, string queryText, IDbConnection dbConnection) where T : DataObjectBase
+		{
+			using (IDbCommand cmd = dbConnection.CreateCommand())
+			{
+				cmd.CommandText = queryText;
+				foreach (var queryParam in queryParams ?? new List<Tuple<string, object>>())
+				{
+					IDbDataParameter parameter = cmd.CreateParameter();
+					parameter.ParameterName = queryParam.Item1;
+					parameter.Value = queryParam.Item2;
+					cmd.Parameters.Add(parameter);
+				}
+				using (IDataReader row = cmd.ExecuteReader())
+				{
+					while (row.Read())
+					{
+						results.Add(instanceHelper.Populate(row));
+					}
+				}
+			}
+		}
+
+		bool IQueryHelper.WasDateTimeArgs(string args, out DateTime parsedDateTime) => WasDateTimeArgs(args, out parsedDateTime);
+
+		bool IQueryHelper.WasMinMaxArgs(string args, out int minRange, out int maxRange) => WasMinMaxArgs(args, out minRange, out maxRange);
 
 		/// <summary>
 		/// MakeParameter
