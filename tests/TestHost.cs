@@ -30,3 +30,22 @@ namespace DallaTor.Tests
         }
     }
 }
+
+namespace DallaTor.Tests
+{
+    /// <summary>
+    /// The Dentrix database stand-in, loaded afresh, and the connection detail stored as the plug-in stores it
+    /// </summary>
+    public class DentrixDatabase
+    {
+        public DentrixDatabase()
+        {
+            var start = Process.Start(new ProcessStartInfo("bash", Path.Combine(TestHost.ProgramFolder, "..", "stubs", "dentrix-db", "start.sh")) { UseShellExecute = false });
+            start.WaitForExit();
+            Assert.Equal(0, start.ExitCode);
+            var settings = TestHost.LoadSettings();
+            settings.SaveSetting("ConnString", string.Empty);
+            new DallaTor.Dentrix.DAO.DentrixDataAccessor(settings).GenConnection().Dispose();
+        }
+    }
+}

@@ -131,7 +131,7 @@ FROM
             retv.DentistPreferred = Convert.ToString(dbReader["primprovid"]).Trim();
             retv.HygienistPreferred = Convert.ToString(dbReader["secprovid"]).Trim();
             retv.FirstVisitDate = Convert.ToDateTime(Convert.IsDBNull(dbReader["firstvisitdate"]) ? DateTime.MinValue : dbReader["firstvisitdate"]);
-            retv.FirstVisitDate = Convert.ToDateTime(Convert.IsDBNull(dbReader["lastvisitdate"]) ? DateTime.MinValue : dbReader["lastvisitdate"]);
+            retv.LastVisitDate = Convert.ToDateTime(Convert.IsDBNull(dbReader["lastvisitdate"]) ? DateTime.MinValue : dbReader["lastvisitdate"]);
             retv.DOB = Convert.ToDateTime(Convert.IsDBNull(dbReader["birthdate"]) ? DateTime.MinValue : dbReader["birthdate"]);
             retv.AddressID = Convert.ToInt32(dbReader["addrid"]);
             retv.Address1 = Convert.ToString(dbReader["street1"]).Trim();
@@ -231,6 +231,7 @@ FROM
                      command.CommandText = "CALL admin.sp_editpatient(?)";
                      SqlHelper.MakeParameter(command, "@inputXML", GenerateUpdateXML(pat, true), ParameterDirection.Input, DbType.String);
                      command.ExecuteNonQuery();
+                     success = true;
                   }
                }
             }

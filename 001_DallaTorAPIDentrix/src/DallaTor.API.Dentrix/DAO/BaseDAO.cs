@@ -47,7 +47,7 @@ namespace DallaTor.Dentrix.DAO
         {
             if (lastSyncTime != DateTime.MinValue)
             {
-                command.CommandText += " AND automodifiedTimestamp >= ? ORDER BY automodifiedTimestamp ASC";
+                command.CommandText += $" {(ContainsWhere.IsMatch(command.CommandText) ? "AND" : "WHERE")} automodifiedTimestamp >= ? ORDER BY automodifiedTimestamp ASC";
                 command.Parameters.Add(CreateParameter(lastSyncTime, DbType.DateTime, command));
             }
         }

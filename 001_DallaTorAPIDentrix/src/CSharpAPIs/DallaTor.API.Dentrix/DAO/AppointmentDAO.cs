@@ -453,10 +453,10 @@ from
             try
             {
                 var converter = new AppointmentXmlConverter(GetProcedureCodes(queryhelper, conn).Cast<DentrixProcedureCode>().ToList());
-                converter.ConvertNewPatientInfo(appt);
+                var newPatientXml = converter.ConvertNewPatientInfo(appt);
                 var apptXml = converter.Convert(appt);
                 appt.AppointmentId = Convert.ToInt32(queryhelper.ExecuteScalerQuery(conn, "CALL admin.sp_addnewpatientappointment(?,?,?)", new List<Tuple<string, object>>() {
-                    new Tuple<string, object>("@newpatientinfo", apptXml),
+                    new Tuple<string, object>("@newpatientinfo", newPatientXml),
                     new Tuple<string, object>("@xml", apptXml),
                     new Tuple<string, object>("@note",  DBNull.Value),
                 }));
