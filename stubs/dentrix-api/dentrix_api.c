@@ -9,7 +9,7 @@
 #include <stdlib.h>
 
 #define DEFAULT_CONNECTION_STRING \
-    "Driver={PostgreSQL Unicode};Server=localhost;Port=5432;Database=dentrix;Uid=dentrix;Pwd=dentrix;ByteaAsLongVarBinary=1;"
+    "Driver={PostgreSQL Unicode};Server=localhost;Port=5432;Database=dentrix;Uid=dentrix;Pwd=dentrix;ByteaAsLongVarBinary=1;CommLog=0;"
 
 /* 0 when the key file can be read, otherwise an error code */
 int DENTRIXAPI_RegisterUser(const char *keyFilePath)

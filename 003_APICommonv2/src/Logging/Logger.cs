@@ -136,6 +136,7 @@ namespace DallaTor.Logging
         /// </summary>
         static public void Log(object log, string logText, ELogLevel level = ELogLevel.Error)
         {
+            ConfigureLogging();
             if (IsErrorLevelEnabled(level))
             {
                 WriteLog(log, logText, level);

@@ -31,7 +31,8 @@ namespace DallaTor.Common.Data
                     CreatedDate = CreatedDate,
                     NoteDate = NoteDate,
                     LockedDate = LockedDate,
-                    Text = Text
+                    Text = Text,
+                    PracticeID = PracticeID
                 } as T;
             } catch(Exception e)
             {

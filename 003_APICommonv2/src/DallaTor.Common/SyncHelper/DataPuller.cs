@@ -128,6 +128,8 @@ namespace DallaTor.Common.SyncHelper
                         //this logic works for this scenario with no other adjustments
                         foreach (EDataTypes dataType in Enum.GetValues(typeof(EDataTypes)))
                         {
+                            if (dataType == EDataTypes.Invalid || dataType == EDataTypes.ServicesInComplete)
+                                continue;   //no endpoint for these types
                             if (string.Compare(json.APIMethods, EndpointHelper.GetEndpointKeyForType(dataType), true, CultureInfo.InvariantCulture) == 0)
                             {
                                 if (!dates.ContainsKey(dataType))

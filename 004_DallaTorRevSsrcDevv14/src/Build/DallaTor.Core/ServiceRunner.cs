@@ -38,7 +38,7 @@ namespace DallaTor.Core
         #region Loaded Plugin Files
         private static ConfigurationLoader configuration = null;
         private static string settingsString = null;
-        private static SHA1 hasher = SHA1.Create();
+        private static SHA512 hasher = SHA512.Create();
         Dictionary<EDataTypes, BatchSync> batchers;
 
         private static String AppPath

@@ -157,6 +157,8 @@ namespace DallaTor.Data
                     return Table_Appointment;
                 case EDataTypes.Provider:
                     return Table_Provider;
+                case EDataTypes.Staff:
+                    return Table_Staff;
                 case EDataTypes.Operatory:
                     return Table_Operatory;
                 case EDataTypes.AccountAging:
@@ -595,6 +597,7 @@ namespace DallaTor.Data
                     UpdateDatabaseEntry<PatientDTO>(response, conn, transaction, id, status, response.DataType);
                     break;
                 case EDataTypes.Provider:
+                case EDataTypes.Staff:
                     UpdateDatabaseEntry<ProviderDTO>(response, conn, transaction, id, status, response.DataType);
                     break;
                 case EDataTypes.Appointment:
