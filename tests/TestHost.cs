@@ -15,6 +15,8 @@ namespace DallaTor.Tests
     {
         public static string ProgramFolder => Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
 
+        public static string StubsFolder => Path.Combine(ProgramFolder, "..", "stubs");
+
         /// <summary>
         /// The program's settings file, as the program opens it
         /// </summary>
@@ -40,12 +42,18 @@ namespace DallaTor.Tests
     {
         public DentrixDatabase()
         {
-            var start = Process.Start(new ProcessStartInfo("bash", Path.Combine(TestHost.ProgramFolder, "..", "stubs", "dentrix-db", "start.sh")) { UseShellExecute = false });
-            start.WaitForExit();
-            Assert.Equal(0, start.ExitCode);
+            Reload();
             var settings = TestHost.LoadSettings();
             settings.SaveSetting("ConnString", string.Empty);
             new DallaTor.Dentrix.DAO.DentrixDataAccessor(settings).GenConnection().Dispose();
+        }
+
+        /// <summary>The stand-in's practice data, loaded afresh</summary>
+        public static void Reload()
+        {
+            var start = Process.Start(new ProcessStartInfo("bash", Path.Combine(TestHost.StubsFolder, "dentrix-db", "start.sh")) { UseShellExecute = false });
+            start.WaitForExit();
+            Assert.Equal(0, start.ExitCode);
         }
     }
 }

@@ -7,11 +7,11 @@ answers in the JSON shapes the WebResults classes parse:
   ValidateToken knows the tokens it handed out.
 - Add/Sync endpoints keep each record under its connector and id; records for a connector it
   does not know are answered not inserted. Delete endpoints remove the records they name.
-- SyncDetail answers, per endpoint, when records last arrived for the connector.
+- SyncDetail answers, per endpoint, when records last arrived for the connector (null when none has).
 - RetrievePatientURL hands out the patients queued for a connector; PatientUpdateResponse keeps
   the results and takes the answered patients off the queue.
 - POST /stand-in/pending-patients {"ConnectorId", "Patients"} queues patients; GET /stand-in/records
-  reads back everything it holds.
+  reads back everything it holds, with the number of uploads and records each endpoint received.
 
 Usage: server.py --port 8645 --account user:password --connector KEY:Location [--connector ...]
 """
@@ -50,6 +50,8 @@ class Store:
         self.records = {key: {} for key in connectors}      # connector -> endpoint -> id -> record
         self.deleted = {key: {} for key in connectors}      # connector -> endpoint -> [ids]
         self.last_received = {key: {} for key in connectors}  # connector -> endpoint -> epoch ms
+        self.batches = {key: {} for key in connectors}      # connector -> endpoint -> uploads received
+        self.received = {key: {} for key in connectors}     # connector -> endpoint -> records received
         self.pending = {key: [] for key in connectors}      # connector -> [patient]
         self.patient_responses = []
         self.next_id = 1000
@@ -80,7 +82,7 @@ def make_handler(store):
             if urlsplit(self.path).path != "/stand-in/records":
                 return self.reply(failure(404, "Not found"), 404)
             with store.lock:
-                self.reply({"Records": store.records, "Deleted": store.deleted, "Pending": store.pending,
+                self.reply({"Records": store.records, "Batches": store.batches, "Received": store.received, "Deleted": store.deleted, "Pending": store.pending,
                             "PatientResponses": store.patient_responses})
 
         def do_POST(self):
@@ -130,12 +132,15 @@ def make_handler(store):
 
     def upload(endpoint, records):
         inserted, not_inserted = [], []
+        for connector in {record.get("ConnectorID") for record in records} & set(store.connectors):
+            store.batches[connector][endpoint] = store.batches[connector].get(endpoint, 0) + 1
         for record in records:
             connector, record_id = record.get("ConnectorID"), record.get("DentrixId")
             if connector not in store.connectors:
                 not_inserted.append({"DentrixId": record_id, "RLId": 0, "ErrorMessage": "Unknown connector"})
                 continue
             store.records[connector].setdefault(endpoint, {})[str(record_id)] = record
+            store.received[connector][endpoint] = store.received[connector].get(endpoint, 0) + 1
             store.last_received[connector][endpoint] = int(time.time() * 1000)
             store.next_id += 1
             inserted.append({"DentrixId": record_id, "RLId": store.next_id, "ErrorMessage": None})
@@ -153,7 +158,8 @@ def make_handler(store):
 
     def sync_detail(connector):
         received = store.last_received.get(connector, {})
-        return ok(Result=[{"APIMethods": endpoint, "LastSyncDate": "/Date(%d)/" % when} for endpoint, when in received.items()])
+        return ok(Result=[{"APIMethods": endpoint, "LastSyncDate": "/Date(%d)/" % received[endpoint] if endpoint in received else None}
+                          for endpoint in UPLOADS.values()])
 
     def retrieve_patients(body):
         pending = store.pending.get(body.get("PMSConnectorId"), [])
