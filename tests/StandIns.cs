@@ -24,9 +24,9 @@ namespace DallaTor.Tests
         private static readonly HttpClient http = new HttpClient { BaseAddress = new Uri("http://localhost:8645") };
         private readonly Process server;
 
-        public CloudApiStandIn()
+        public CloudApiStandIn(string arguments = "")
         {
-            server = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(TestHost.StubsFolder, "cloud-api", "server.py")}\" --port 8645") { UseShellExecute = false });
+            server = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(TestHost.StubsFolder, "cloud-api", "server.py")}\" --port 8645 {arguments}") { UseShellExecute = false });
             for (int i = 0; i < 50 && !Answers(); i++)
                 Thread.Sleep(100);
         }
