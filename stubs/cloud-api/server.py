@@ -80,7 +80,7 @@ def make_handler(store):
 
         def do_GET(self):
             if urlsplit(self.path).path != "/stand-in/records":
-                return self.reply(failure(404, "Not found"), 404)
+                return self.do_POST()
             with store.lock:
                 self.reply({"Records": store.records, "Batches": store.batches, "Received": store.received, "Deleted": store.deleted, "Pending": store.pending,
                             "PatientResponses": store.patient_responses})
