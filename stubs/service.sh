@@ -25,7 +25,7 @@ stop() {
 
 case "${1:-start}" in
   start)
-    [[ -x $build/mono && -f $build/DallaTor.exe ]] || dotnet build "$root/DallaTor.slnx"
+    [[ -x $build/mono && -f $build/DallaTor.exe && -f $build/StandInSetup.exe ]] || dotnet build "$root/DallaTor.slnx"
     stop
     mkdir -p "$run"
     "$root/stubs/dentrix-db/start.sh"

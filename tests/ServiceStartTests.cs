@@ -38,9 +38,9 @@ namespace DallaTor.Tests
             File.Delete(log);
             TestHost.ResetSyncFile();
             Engine.Settings(Engine.DefaultSettings);
-            Assert.Equal(0, Run("start"));
             try
             {
+                Assert.Equal(0, Run("start"));
                 var http = new HttpClient();
                 Assert.True(SpinWait.SpinUntil(() => Held(http).ContainsKey("SyncClinicalNotes"), TimeSpan.FromMinutes(3)), "no clinical notes reached the API");
                 var held = Held(http);
