@@ -117,7 +117,7 @@ namespace DallaTor.Tests
     {
         public static void Execute(string sql)
         {
-            using (var conn = new OdbcConnection("Driver={PostgreSQL Unicode};Server=localhost;Port=5432;Database=dentrix;Uid=dentrix;Pwd=dentrix;"))
+            using (var conn = new OdbcConnection(DallaTor.Dentrix.DentrixAPI.DentrixAPI.GetDentrixConnectionString()))
             {
                 conn.Open();
                 using (var cmd = conn.CreateCommand())
