@@ -68,6 +68,11 @@ namespace DallaTor.Tests
             Assert.Equal(new DateTime(2019, 4, 12), patient.FirstVisitDate);
             Assert.Equal(new DateTime(2026, 1, 20), patient.LastVisitDate);
             Assert.Equal(4, Ok(dentrix.GetServices(null)).Count);
+
+            var link = Ok(dentrix.GetInsured("1;1")).Results.FromJson<List<InsuranceLink>>().Single();
+            Assert.Equal(120, link.BenefitsUsed);
+            Assert.Equal(120, link.InsuredMembers.First(m => m.PatientId == 1).BenefitsUsed);
+            Assert.Equal(new[] { 0, 1 }, link.InsuredMembers.Where(m => m.PatientId == 2).Select(m => m.InsuranceType).OrderBy(t => t));
         }
 
         [Fact]
@@ -155,6 +160,10 @@ namespace DallaTor.Tests
             var saved = ReadAppointment(created.AppointmentId.Value);
             Assert.Equal("Vega, Lucia", saved.NewPatientInfo.PatientName);
             Assert.Equal("2175550177", saved.NewPatientInfo.PhoneNumbers.First().PhoneNumber);
+
+            appointment.NewPatientInfo.PatientName = "Ruiz, Ana";
+            created = Ok(dentrix.SaveAppointments(appointment.ToJson())).Results.FromJson<AppointmentDTO>();
+            Assert.Equal("Ruiz, Ana", ReadAppointment(created.AppointmentId.Value).NewPatientInfo.PatientName);
         }
 
         [Fact]

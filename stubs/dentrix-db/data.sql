@@ -32,6 +32,8 @@ INSERT INTO patient (patid, patguid, firstname, lastname, mi, prefname, guarid, 
  (3, '6f1c9a52-3c57-4a11-9d0e-1c2b3a4d5e03', 'Samuel', 'Ibarra', '', 'Sam', 3, 1, 1, 0, 1, 'DDS1', '',
   '2023-08-02', '2025-11-03', '1990-01-17', 2, '', 'sam.ibarra@mail.example', '', '', '', 0, 0, 0, 0, '2026-02-01 10:00');
 SELECT setval('patient_patid_seq', 3);
+-- Nora's medical insurance is on her father's plan too
+UPDATE patient SET primmedinsuredid = 1, primmedinsrel = 2 WHERE patid = 2;
 
 INSERT INTO inscarrier (insid, instype, insconame, groupname, groupnum, instableid, renewmon, feesched, payerid, maxcovperson, maxcovfam,
                         stddedperperson, stddedperfam, street1, city, state, zipcode, phone, phoneext, automodifiedtimestamp) VALUES

@@ -155,7 +155,7 @@ namespace DallaTor.Dentrix.Converters
             if (writeMe.NewPatientInfo != null)
             {
                 var xmlNewPatientInfo = new DentrixNewPatientInfoXml();
-                var nameSplit = writeMe.NewPatientInfo.PatientName?.Split(new char[] { ',', ' ' });
+                var nameSplit = writeMe.NewPatientInfo.PatientName?.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 if (nameSplit?.Length > 1 && !string.IsNullOrWhiteSpace(nameSplit.Last()) && !string.IsNullOrWhiteSpace(nameSplit.FirstOrDefault()))
                 {
                     xmlNewPatientInfo.LName = nameSplit.FirstOrDefault();
