@@ -7,7 +7,7 @@ answers in the JSON shapes the WebResults classes parse:
   ValidateToken knows the tokens it handed out.
 - Add/Sync endpoints keep each record under its connector and id; records for a connector it
   does not know are answered not inserted. Delete endpoints remove the records they name.
-- SyncDetail answers, per endpoint, when records last arrived for the connector (null when none has).
+- SyncDetail answers, per endpoint of a known connector, when records last arrived for the connector (null when none has).
 - RetrievePatientURL hands out the patients queued for a connector; PatientUpdateResponse keeps
   the results and takes the answered patients off the queue.
 - POST /stand-in/pending-patients {"ConnectorId", "Patients"} queues patients; GET /stand-in/records
@@ -87,7 +87,7 @@ def make_handler(store):
 
         def do_POST(self):
             url = urlsplit(self.path)
-            query = dict(parse_qsl(url.query.replace(";", "&")))
+            query = dict(parse_qsl(url.query))
             length = int(self.headers.get("Content-Length") or 0)
             body = json.loads(self.rfile.read(length) or b"null") if length else None
             with store.lock:
@@ -157,6 +157,8 @@ def make_handler(store):
         return ok()
 
     def sync_detail(connector):
+        if connector not in store.connectors:
+            return failure(404, "Unknown connector")
         received = store.last_received.get(connector, {})
         return ok(Result=[{"APIMethods": endpoint, "LastSyncDate": "/Date(%d)/" % received[endpoint] if endpoint in received else None}
                           for endpoint in UPLOADS.values()])

@@ -11,7 +11,7 @@ namespace DallaTor.Common.Interfaces
         public const string LastProcedureSyncTime = "LastProcedureSync";
         public const string LastAppointmentSyncTime = "LastAppointmentSync";
         public const string LastProviderSyncTime = "LastProviderSync";
-        public const string LastOperatorySyncTime = "LastProviderSync";
+        public const string LastOperatorySyncTime = "LastOperatorySync";
         public const string LastInsPaySyncTime = "LastInsPaySyncTime";
         public const string LastAdjustmentSyncTime = "LastAdjustmentSyncTime";
         public const string LastPatientPaymentSyncTime = "LastPatientPaySyncTime";

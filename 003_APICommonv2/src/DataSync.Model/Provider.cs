@@ -75,7 +75,7 @@ namespace DallaTor.Common.Data
             }
             if (!string.IsNullOrWhiteSpace(Convert.ToString(Address1)))
             {
-                provider.Addresses.Add(new DTO.Address {Street1 = Convert.ToString(Address1).Trim(), Street2 = Convert.ToString(Address2).Trim(), City = Convert.ToString(City).Trim(), State = Convert.ToString(State).Trim(), ZipCode = Convert.ToString(Zipcode).Trim() });
+                provider.Addresses.Add(new DTO.Address {Street1 = Convert.ToString(Address1).Trim(), Street2 = Convert.ToString(Address2)?.Trim(), City = Convert.ToString(City)?.Trim(), State = Convert.ToString(State)?.Trim(), ZipCode = Convert.ToString(Zipcode)?.Trim() });
             }
             if (!string.IsNullOrWhiteSpace(Phone))
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using DallaTor.Common.DTO;
 using DallaTor.Logging;
@@ -83,10 +84,13 @@ namespace DallaTor.Common.Data
                 dxproc.adadescription = Description;
                 if (string.IsNullOrWhiteSpace(Tooth))
                 {
-                    int tstart = Convert.ToInt32(ToothRange.Split('-')[0]);
-                    int tend = Convert.ToInt32(ToothRange.Split('-')[1]);
-                    dxproc.toothrangestart = tstart;
-                    dxproc.toothrangeend = tend;
+                    if (!string.IsNullOrWhiteSpace(ToothRange))
+                    {
+                        int tstart = Convert.ToInt32(ToothRange.Split('-')[0]);
+                        int tend = Convert.ToInt32(ToothRange.Split('-').Last());
+                        dxproc.toothrangestart = tstart;
+                        dxproc.toothrangeend = tend;
+                    }
                 }
                 else
                 {

@@ -107,7 +107,17 @@ namespace DallaTor.Common.SyncHelper
 
             HttpResponseMessage response = Client.GetAsync(endpoint).Result;
             var resultResponse = response.Content.ReadAsStringAsync().Result;
-            Logger.WriteSyncLog(endpointkey, resultResponse);
+            if (resultResponse.Length > 0 && bool.Parse(configurationLoader.GetSetting("LogRequestExplicitly")))
+            {
+                try
+                {
+                    Logger.WriteSyncLog(endpointkey, string.Format("Response: {0}", EncryptionHelper.ProtectString(resultResponse)));
+                }
+                catch (Exception ex)
+                {
+                    Logger.WriteSyncLog(endpointkey, string.Format("Unable to encrypt response text: {0}", ex.Message));
+                }
+            }
 
             var result = new T();
             result.Parse(resultResponse);
@@ -128,7 +138,7 @@ namespace DallaTor.Common.SyncHelper
                         continue;
                     }
 
-                    endpoint += string.Format("{0}{1}={2}", (!isFirst) ? ";" : string.Empty, key, WebUtility.HtmlEncode(urlparams[key]));
+                    endpoint += string.Format("{0}{1}={2}", (!isFirst) ? "&" : string.Empty, key, WebUtility.UrlEncode(urlparams[key]));
                     isFirst = false;
                 }
             }

@@ -17,6 +17,9 @@ namespace DallaTor.Common.SyncHelper.WebResults
         {
             var resultObj = JsonHelper.FromJson<SyncDetailResponse>(inputResult);
             this.Result = resultObj.Result;
+            this.IsSuccess = resultObj.IsSuccess;
+            this.StatusCode = resultObj.StatusCode;
+            this.Message = resultObj.Message;
         }
 
         public override int ResultSize()
