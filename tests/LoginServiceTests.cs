@@ -199,5 +199,13 @@ namespace DallaTor.Tests
             Assert.False(System.Environment.UserInteractive);
             Assert.Equal(1, Engine.NewRunner().ProcessArguments(new[] { "-a" }));
         }
+
+        [Fact]
+        public void UninstallEndsTheRunWithoutStartingTheService()
+        {
+            var processLocal = typeof(DallaTor.DallaTorService).Assembly.GetType("DallaTor.Program").GetMethod("ProcessLocalCommandArgs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            var result = (System.Tuple<bool, int>)processLocal.Invoke(null, new object[] { new[] { "-u", "-a" } });
+            Assert.True(result.Item1);
+        }
     }
 }

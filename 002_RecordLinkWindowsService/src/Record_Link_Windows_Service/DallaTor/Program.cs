@@ -114,11 +114,12 @@ namespace DallaTor
                         "/u",
                         Assembly.GetEntryAssembly().Location
                     });
+                    return new Tuple<bool, int>(true, 0);
                 }
                 catch (Exception ex)
                 {
                     ServiceRunner.Log($"Failed to uninstall service: {ex.Message}");
-                    result = new Tuple<bool, int>(false, -1);
+                    result = new Tuple<bool, int>(true, -1);
                     return result;
                 }
             }
