@@ -7,7 +7,8 @@ answers in the JSON shapes the WebResults classes parse:
   ValidateToken knows the tokens it handed out.
 - Add/Sync endpoints keep each record under its connector and id; records for a connector it
   does not know are answered not inserted. Delete endpoints remove the records they name.
-- SyncDetail answers, per endpoint of a known connector, when records last arrived for the connector (null when none has).
+- SyncDetail answers, per endpoint, when records last arrived for the connector (null when none has);
+  a connector it does not know is refused.
 - RetrievePatientURL hands out the patients queued for a connector; PatientUpdateResponse keeps
   the results and takes the answered patients off the queue.
 - POST /stand-in/pending-patients {"ConnectorId", "Patients"} queues patients; GET /stand-in/records
