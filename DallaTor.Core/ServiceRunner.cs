@@ -68,7 +68,7 @@ namespace DallaTor.Core
             {
                 if (configuration == null)
                 {
-                    configuration = new ConfigurationLoader(ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap() { ExeConfigFilename = SettingsFile }, ConfigurationUserLevel.None)); ;
+                    configuration = new ConfigurationLoader(ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap() { ExeConfigFilename = SettingsFile }, ConfigurationUserLevel.None));
                 }
                 return configuration;
             }
@@ -95,8 +95,8 @@ namespace DallaTor.Core
             {
                 if (settingsString == null)
                 {
-                    var l = Directory.GetFiles(Path.GetDirectoryName(AppPath));
-                    foreach (var item in l)
+                    var files = Directory.GetFiles(Path.GetDirectoryName(AppPath));
+                    foreach (var item in files)
                     {
                         var fileName = Path.GetFileName(item);
                         if (Regex.IsMatch(fileName, @"^(settings.*?.xml)$", RegexOptions.IgnoreCase))
@@ -333,7 +333,7 @@ namespace DallaTor.Core
             State = ESyncState.Sleeping;
         }
 
-        public void HanderServerResponse(WebUpdatesResponseBase response)
+        public void HandleServerResponse(WebUpdatesResponseBase response)
         {
             
             if (response is PatientUpdateResponse)
@@ -341,16 +341,16 @@ namespace DallaTor.Core
                 var updateResponse = new UpdateBatchResponseDTO();
                 updateResponse.PMSConnectorId = response.ConnectorId;
                 updateResponse.RequestID = response.RequestId;
-                var prwresponse = response as PatientUpdateResponse;
+                var patientResponse = response as PatientUpdateResponse;
                 try
                 {
-                    foreach (PatientDTO patient in prwresponse.Result)
+                    foreach (PatientDTO patient in patientResponse.Result)
                     {
                         var patResp = pluginWrapper.SavePatients(JsonHelper.ToJson(patient));
                         if (patResp.Error == "OK")
                         {
-                            var patient2 = JsonHelper.FromJson<PatientDTO>(patResp.Results);
-                            updateResponse.Result.Add(new UpdateResponseDTO() { IsSuccess = true, Message = patResp.Error, RL_ID = patient.rl_id, PMSId = patient2.Identifier });
+                            var savedPatient = JsonHelper.FromJson<PatientDTO>(patResp.Results);
+                            updateResponse.Result.Add(new UpdateResponseDTO() { IsSuccess = true, Message = patResp.Error, RL_ID = patient.rl_id, PMSId = savedPatient.Identifier });
                         }
                         else
                         {
@@ -384,7 +384,7 @@ namespace DallaTor.Core
                     _dataPuller = new DataPuller(configuration);
                 }
                 
-                _dataPuller.GetAllPending<PatientUpdateResponse>(typeof(PatientDTO), new DataPuller.HandlePullResponse(HanderServerResponse));
+                _dataPuller.GetAllPending<PatientUpdateResponse>(typeof(PatientDTO), new DataPuller.HandlePullResponse(HandleServerResponse));
 
             }
             catch(Exception ex)
@@ -409,8 +409,8 @@ namespace DallaTor.Core
                     foreach (var eType in result.Keys)
                     {
                         var local = localDbManager.GetLastSyncDate(eType);
-                        var wedb = result[eType];
-                        if (wedb.HasValue && local.HasValue)
+                        var serverDate = result[eType];
+                        if (serverDate.HasValue && local.HasValue)
                         {
                             if (result[eType].Value < local.Value)
                                 localDbManager.SetLastSyncDate(eType, result[eType].Value);
@@ -553,7 +553,7 @@ namespace DallaTor.Core
                             List<int> idList = new List<int>();
 
                             //month or day post sunday
-                            if ((int)lastSync.Value.DayOfWeek == 0)
+                            if (lastSync.Value.DayOfWeek == DayOfWeek.Sunday)
                             {
                                 idList.AddRange(localDbManager.GetSyncedIds(dataType, current.AddDays(-30)));
                             }
@@ -862,9 +862,8 @@ namespace DallaTor.Core
         private byte[] CalculateObjectHash<T>(T p)
             where T : BaseDTO
         {
-            string objectString = DallaTor.Common.Helpers.JsonHelper.ToJson(p);
-            var sendValue = hasher.ComputeHash(Encoding.ASCII.GetBytes(objectString));
-            return sendValue;
+            string objectString = JsonHelper.ToJson(p);
+            return hasher.ComputeHash(Encoding.ASCII.GetBytes(objectString));
         }
 
         private void ProcessResult<T, Y>(EDataTypes dataType, BatchSync batcher, ApiResponse result)
@@ -907,10 +906,7 @@ namespace DallaTor.Core
                                 }
                                 batcher.AddToSync(p);
                             });
-                        int batchNumber = i + 1;
-                        int querySize = batchSize;
-
-                        if (dtoResult.Count <= querySize * batchNumber)
+                        if (dtoResult.Count <= batchSize * (i + 1))
                             break;
 
                         i++;
