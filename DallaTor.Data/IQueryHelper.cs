@@ -14,7 +14,7 @@ namespace DallaTor.Data
 
 		List<Dictionary<string, object>> GetDataFromQuery(SqlHelper.GetConnectionDelegate getConnection, string queryText, List<Tuple<string, object>> queryParams = null);
 
-		object ExecuteScalerQuery(IDbConnection dbConnection, string queryText, List<Tuple<string, object>> queryParams);
+		object ExecuteScalarQuery(IDbConnection dbConnection, string queryText, List<Tuple<string, object>> queryParams);
 
 		void ExecuteSelect<T>(IDataQueryable instanceHelper, List<DataObjectBase> results, List<Tuple<string, object>> queryParams, string queryText, IDbConnection dbConnection) where T : DataObjectBase;
 

@@ -53,7 +53,7 @@ namespace DallaTor.Data
         private static readonly object logger = Logger.GetLogger(typeof (LocalDbManager));
         private static readonly string SQLITE_DBNAME = "SyncFile.db";
         private static readonly string SQLITE_DBPATH = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), SQLITE_DBNAME);
-        private static readonly string SQLLITECONNECTIONSTRING = string.Format("Data Source={0}; Version=3", SQLITE_DBPATH);
+        private static readonly string SQLITE_CONNECTIONSTRING = string.Format("Data Source={0}; Version=3", SQLITE_DBPATH);
 
         public static object LockToken
         {
@@ -67,7 +67,7 @@ namespace DallaTor.Data
 
         private SQLiteConnection GetConnection()
         {
-            return new SQLiteConnection(SQLLITECONNECTIONSTRING);
+            return new SQLiteConnection(SQLITE_CONNECTIONSTRING);
         }
 
         private bool CreateSyncTables()
@@ -145,9 +145,9 @@ namespace DallaTor.Data
             return commandList;
         }
 
-        private string GetTableName(EDataTypes dateType)
+        private string GetTableName(EDataTypes dataType)
         {
-            switch (dateType)
+            switch (dataType)
             {
                 case EDataTypes.Patient:
                     return Table_Patient;
@@ -178,7 +178,7 @@ namespace DallaTor.Data
                 case EDataTypes.ClinicalNotes:
                     return Table_ClinicalNotes;
                 default:
-                    throw new NotSupportedException("Table could not be located for input type: " + dateType.ToString());
+                    throw new NotSupportedException("Table could not be located for input type: " + dataType.ToString());
             }
         }
 
@@ -221,12 +221,12 @@ namespace DallaTor.Data
         }
 
 
-        public List<int> GetSyncedIds(EDataTypes type, DateTime? sincedSinceDate = null)
+        public List<int> GetSyncedIds(EDataTypes type, DateTime? syncedSinceDate = null)
         {
-            return GetSyncedIds(GetTableForDataType(type), sincedSinceDate);
+            return GetSyncedIds(GetTableForDataType(type), syncedSinceDate);
         }
 
-        public List<int> GetSyncedIds(string table, DateTime? sincedSinceDate = null)
+        public List<int> GetSyncedIds(string table, DateTime? syncedSinceDate = null)
         {
             var retList = new List<int>();
             try
@@ -240,10 +240,10 @@ namespace DallaTor.Data
                     using (var command = conn.CreateCommand())
                     {
                         command.CommandText = string.Format("SELECT {0} FROM {1} WHERE SyncStatus = {2}", GetTableIdentifierColumnName(table), table, (int)ERecordSyncStatus.Success);
-                        if (sincedSinceDate.HasValue)
+                        if (syncedSinceDate.HasValue)
                         {
                             command.CommandText += " AND AutoModifiedTimestamp >= @SINCEDATE";
-                            command.Parameters.Add(BuildCommandParamter(command, "@SINCEDATE", sincedSinceDate.Value.ToString("yyyy-MM-dd"), ParameterDirection.Input));
+                            command.Parameters.Add(BuildCommandParameter(command, "@SINCEDATE", syncedSinceDate.Value.ToString("yyyy-MM-dd"), ParameterDirection.Input));
                         }
                         var rdr = command.ExecuteReader();
                         
@@ -346,7 +346,7 @@ namespace DallaTor.Data
                 {
                     //Get the last sync date saved in the settings for the type
                     command.CommandText = "select SETTINGVALUE from SETTINGS where SETTINGKEY = @SETTINGKEY";
-                    command.Parameters.Add(BuildCommandParamter(command, "@SETTINGKEY", GetTableForDataType(type), ParameterDirection.Input));
+                    command.Parameters.Add(BuildCommandParameter(command, "@SETTINGKEY", GetTableForDataType(type), ParameterDirection.Input));
 
                     using (var rdr = command.ExecuteReader())
                     {
@@ -386,15 +386,15 @@ namespace DallaTor.Data
                     using (var command = conn.CreateCommand())
                     {
                         command.CommandText = "REPLACE INTO SETTINGS(SETTINGVALUE, SETTINGKEY) VALUES (@SETTINGVALUE, @SETTINGKEY)";
-                        command.Parameters.Add(BuildCommandParamter(command, "@SETTINGVALUE", startTime, ParameterDirection.Input));
-                        command.Parameters.Add(BuildCommandParamter(command, "@SETTINGKEY", GetTableForDataType(type), ParameterDirection.Input));
+                        command.Parameters.Add(BuildCommandParameter(command, "@SETTINGVALUE", startTime, ParameterDirection.Input));
+                        command.Parameters.Add(BuildCommandParameter(command, "@SETTINGKEY", GetTableForDataType(type), ParameterDirection.Input));
                         command.ExecuteNonQuery();
                     }
                 }
             }
         }
 
-        private IDataParameter BuildCommandParamter(IDbCommand command, string name, object value,
+        private IDataParameter BuildCommandParameter(IDbCommand command, string name, object value,
             ParameterDirection direction = ParameterDirection.Input)
         {
             var newParam = command.CreateParameter();
@@ -720,9 +720,9 @@ namespace DallaTor.Data
 
         private byte[] StringToByteArray(string inputHex)
         {
-            int NumberChars = inputHex.Length;
-            byte[] bytes = new byte[NumberChars / 2];
-            for (int i = 0; i < NumberChars; i += 2)
+            int numberChars = inputHex.Length;
+            byte[] bytes = new byte[numberChars / 2];
+            for (int i = 0; i < numberChars; i += 2)
                 bytes[i / 2] = Convert.ToByte(inputHex.Substring(i, 2), 16);
             return bytes;
         }

@@ -13,7 +13,7 @@ namespace DallaTor.Data
 	public class SqlHelper : IQueryHelper
 	{
 		private static object logger = Logger.GetLogger(typeof(SqlHelper));
-		public const string LastModeParamIdentifier = "@lastModDate";
+		public const string LastModParamIdentifier = "@lastModDate";
 		public delegate IDbConnection GetConnectionDelegate();
 
 		/// <summary>
@@ -140,13 +140,13 @@ namespace DallaTor.Data
 			return list;
 		}
 
-		public object ExecuteScalerQuery(GetConnectionDelegate getConnection, string queryText, List<Tuple<string, object>> queryParams)
+		public object ExecuteScalarQuery(GetConnectionDelegate getConnection, string queryText, List<Tuple<string, object>> queryParams)
 		{
 			try
 			{
 				using (IDbConnection cn = getConnection())
 				{
-					return ExecuteScalerQuery(cn, queryText, queryParams);
+					return ExecuteScalarQuery(cn, queryText, queryParams);
 				}
 			}
 			catch (Exception ex)
@@ -156,7 +156,7 @@ namespace DallaTor.Data
 			}
 		}
 
-		public object ExecuteScalerQuery(IDbConnection dbConnection, string queryText, List<Tuple<string, object>> queryParams)
+		public object ExecuteScalarQuery(IDbConnection dbConnection, string queryText, List<Tuple<string, object>> queryParams)
 		{
 			object result = null;
 			try

@@ -412,7 +412,7 @@ from
                 queryhelper.ExecuteSelect<DentrixProcedureCode>(procDao, procCodes, null, procDao.GenerateBaseCommand(), conn);
                 if (writeMe.Deleted)
                 {
-                    queryhelper.ExecuteScalerQuery(conn, "CALL admin.sp_deletepatientappointment(?,?)", new List<Tuple<string, object>>() {
+                    queryhelper.ExecuteScalarQuery(conn, "CALL admin.sp_deletepatientappointment(?,?)", new List<Tuple<string, object>>() {
                         new Tuple<string, object>("@apptId", writeMe.AppointmentId.Value),
                         new Tuple<string, object>("@userId", DBNull.Value),
                     });
@@ -420,7 +420,7 @@ from
                 else
                 {
                     var apptXml = new AppointmentXmlConverter(procCodes.Cast<DentrixProcedureCode>().ToList()).Convert(writeMe, localAppt);
-                    queryhelper.ExecuteScalerQuery(conn, "CALL admin.sp_editpatientappointment(?,?)", new List<Tuple<string, object>>() {
+                    queryhelper.ExecuteScalarQuery(conn, "CALL admin.sp_editpatientappointment(?,?)", new List<Tuple<string, object>>() {
                         new Tuple<string, object>("@xml", apptXml),
                         new Tuple<string, object>("@note", DBNull.Value)
                     });
@@ -440,7 +440,7 @@ from
         {
             if (!string.IsNullOrWhiteSpace(writeMe.AppendNote))
             {
-                queryhelper.ExecuteScalerQuery(conn, "CALL admin.sp_addappointmentnote(?,?)", new List<Tuple<string, object>>() {
+                queryhelper.ExecuteScalarQuery(conn, "CALL admin.sp_addappointmentnote(?,?)", new List<Tuple<string, object>>() {
                         new Tuple<string, object>("@apptId", writeMe.AppointmentId.Value),
                         new Tuple<string, object>("@noteText", writeMe.AppendNote),
                     });
@@ -455,7 +455,7 @@ from
                 var converter = new AppointmentXmlConverter(GetProcedureCodes(queryhelper, conn).Cast<DentrixProcedureCode>().ToList());
                 var newPatientXml = converter.ConvertNewPatientInfo(appt);
                 var apptXml = converter.Convert(appt);
-                appt.AppointmentId = Convert.ToInt32(queryhelper.ExecuteScalerQuery(conn, "CALL admin.sp_addnewpatientappointment(?,?,?)", new List<Tuple<string, object>>() {
+                appt.AppointmentId = Convert.ToInt32(queryhelper.ExecuteScalarQuery(conn, "CALL admin.sp_addnewpatientappointment(?,?,?)", new List<Tuple<string, object>>() {
                     new Tuple<string, object>("@newpatientinfo", newPatientXml),
                     new Tuple<string, object>("@xml", apptXml),
                     new Tuple<string, object>("@note",  DBNull.Value),
@@ -487,7 +487,7 @@ from
             object newAppt = null;
             try
             {
-                newAppt = queryhelper.ExecuteScalerQuery(conn, "CALL admin.sp_addpatientappointment(?,?)", new List<Tuple<string, object>>() {
+                newAppt = queryhelper.ExecuteScalarQuery(conn, "CALL admin.sp_addpatientappointment(?,?)", new List<Tuple<string, object>>() {
                     new Tuple<string, object>("@xml", apptXml),
                     new Tuple<string, object>("@note",  DBNull.Value),
                 });
