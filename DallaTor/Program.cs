@@ -16,7 +16,7 @@ namespace DallaTor
 {
     static class Program
     {
-        private const int AlreadyExist = 1073;
+        private const int ServiceAlreadyExists = 1073;
 
         static int Main(string[] args)
         {
@@ -119,8 +119,7 @@ namespace DallaTor
                 catch (Exception ex)
                 {
                     ServiceRunner.Log($"Failed to uninstall service: {ex.Message}");
-                    result = new Tuple<bool, int>(true, -1);
-                    return result;
+                    return new Tuple<bool, int>(true, -1);
                 }
             }
 
@@ -146,7 +145,7 @@ namespace DallaTor
                     var inner = ex.InnerException as Win32Exception;
                     if (inner != null)
                     {
-                        if (inner.NativeErrorCode != AlreadyExist) throw;
+                        if (inner.NativeErrorCode != ServiceAlreadyExists) throw;
                     }
                     else throw;
                 }
@@ -157,24 +156,24 @@ namespace DallaTor
 
         private static Tuple<bool, int> AdminCheck(string[] args, string argsString)
         {
-            var priviledgedArg = args.Where(p => string.Compare(p, "-a", true) == 0)
+            var privilegedArg = args.Where(p => string.Compare(p, "-a", true) == 0)
                 .FirstOrDefault();
-            if (priviledgedArg == null)
+            if (privilegedArg == null)
             {
                 ServiceRunner.Log("Elevating process to Administrator");
                 // Restart program and run as admin
-                var pHelper = new Process();
+                var elevatedProcess = new Process();
                 var startInfo = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName)
                 {
                     Arguments = argsString + " -a",
                     UseShellExecute = true,
                     Verb = "runas"
                 };
-                pHelper.StartInfo = startInfo;
-                pHelper.Start();
+                elevatedProcess.StartInfo = startInfo;
+                elevatedProcess.Start();
                 System.Threading.Thread.Sleep(500);
-                pHelper.WaitForExit();
-                return new Tuple<bool, int>(true, pHelper.ExitCode);
+                elevatedProcess.WaitForExit();
+                return new Tuple<bool, int>(true, elevatedProcess.ExitCode);
             }
 
             return new Tuple<bool, int>(false, 0);
