@@ -4,7 +4,7 @@ using System.Security;
 
 namespace DallaTor.Common
 {
-    public static class ExtentionMethods
+    public static class ExtensionMethods
     {
         /// <summary>
         /// Returns the messages of the Exception and any Inner Exceptions

@@ -11,7 +11,7 @@ namespace DallaTor.Common.Helpers
         private static string
             EncryptedContentHeader = "o==[{≡≡≡≡≡>",
             EncryptedContentFooter = "<≡≡≡≡≡}]==o"
-          , RsaSeperator = "¿(`¬_¬')∙";
+          , RsaSeparator = "¿(`¬_¬')∙";
         
             private const string PublicKey = "<RSAKeyValue><Modulus>z/Eq3/a+2W5RbhXr+0mCWx3IejnbebOaqEGhBVfqz6FSXWtAsOaMEsMgDfAdWxxgoi/tyTgz8TjeKLT0tyA+SG0Gh1+A8HB6z/aA0UzY/gLb6HvgRhxijYcvjQeOp9nuk8j8H77Yj5zgnIRWxYoZyTAy50XLGNI6cg6sbb5u+iU=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
         
@@ -82,7 +82,7 @@ namespace DallaTor.Common.Helpers
             string encKey = GetBase64EncodedString(keyenc);
             string encIV = GetBase64EncodedString(ivenc);
 
-            string result = string.Format("{0}{1}{2}{3}", encKey, RsaSeperator, encIV, RsaSeperator);
+            string result = string.Format("{0}{1}{2}{3}", encKey, RsaSeparator, encIV, RsaSeparator);
             Logger.Log("Rsa Header Encrypted Successfully", Logger.ELogLevel.Debug);
             
             return result;

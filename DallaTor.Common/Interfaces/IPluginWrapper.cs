@@ -21,7 +21,7 @@ namespace DallaTor.Common.Interfaces
         ApiResponse GetTransactPatients(string inputArgs);
         ApiResponse GetPlannedServices(string inputArgs);
         ApiResponse GetPlannedServicesUnbound(string inputArgs);
-        ApiResponse GetServices(string inputARgs);
+        ApiResponse GetServices(string inputArgs);
         ApiResponse SavePatients(string inputArgs);
         ApiResponse SaveAppointments(string inputArgs);
         ApiResponse SaveOther(string inputArgs);

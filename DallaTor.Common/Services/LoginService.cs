@@ -86,19 +86,19 @@ namespace DallaTor.Common.Services
                 {
                     Logger.Log(logger, "Launching Clinic Map to Connector Dialog", Logger.ELogLevel.Info);
 
-                    var chooseLocationForm = new MapClinicToConnectorForm();
-                    chooseLocationForm.Locations = getNewLoginResult.Result.DentrixConnectors;
-                    chooseLocationForm.SetClinics(clinicList);
+                    var mapClinicForm = new MapClinicToConnectorForm();
+                    mapClinicForm.Locations = getNewLoginResult.Result.DentrixConnectors;
+                    mapClinicForm.SetClinics(clinicList);
 
-                    if (chooseLocationForm.ShowDialog() == DialogResult.Cancel)
+                    if (mapClinicForm.ShowDialog() == DialogResult.Cancel)
                         Logger.Log(logger, "User Cancelled Clinic Mapping Dialog", Logger.ELogLevel.Info);
                     else
                     {
-                        var results = chooseLocationForm.GetMappingResults();
+                        var results = mapClinicForm.GetMappingResults();
                         foreach (var practiceRecord in results.Keys)
                         {
-                            var synclocationResponse = results[practiceRecord];
-                            configLoader.SaveSetting($"ClinicID{practiceRecord.PracticeID.ToString()}", synclocationResponse.DentrixConnectorkey);
+                            var siteLocation = results[practiceRecord];
+                            configLoader.SaveSetting($"ClinicID{practiceRecord.PracticeID.ToString()}", siteLocation.DentrixConnectorkey);
                         }
                         return true;
                     }

@@ -120,7 +120,7 @@ namespace DallaTor.Common.SyncHelper
                 if (response != null && response.ResultSize() > 0)
                 {
                     //handle setting the response date for each incoming data type
-                    foreach (MethodResponseDetail json in response.Result)
+                    foreach (MethodResponseDetail detail in response.Result)
                     {
                         //since there are more dental data types than there are endpoints in the CWEB LastSyncDate API, we need to tweak the selector logic
                         //example; both EDataTypes.Provider and EDataTypes.Staff would want the "GetStaff" returned date, but we don't want it re-applied to the Provider key
@@ -130,13 +130,13 @@ namespace DallaTor.Common.SyncHelper
                         {
                             if (dataType == EDataTypes.Invalid || dataType == EDataTypes.ServicesInComplete)
                                 continue;   //no endpoint for these types
-                            if (string.Compare(json.APIMethods, EndpointHelper.GetEndpointKeyForType(dataType), true, CultureInfo.InvariantCulture) == 0)
+                            if (string.Compare(detail.APIMethods, EndpointHelper.GetEndpointKeyForType(dataType), true, CultureInfo.InvariantCulture) == 0)
                             {
                                 if (!dates.ContainsKey(dataType))
                                 {
-                                    dates.Add(dataType, json.LastSyncDate);
+                                    dates.Add(dataType, detail.LastSyncDate);
                                     if (dataType == EDataTypes.Provider)
-                                        dates.Add(EDataTypes.Staff, json.LastSyncDate);
+                                        dates.Add(EDataTypes.Staff, detail.LastSyncDate);
                                     break;      //once the proper datatype is found, we don't need to continue iterating.
                                 }
                             }
@@ -152,8 +152,7 @@ namespace DallaTor.Common.SyncHelper
 
         private string GetBatchResponseUrl(Type t)
         {
-            string endpoint = t.Name;
-            switch (endpoint)
+            switch (t.Name)
             {
                 case "PatientDTO":
                     return "PatientUpdateResponse";
@@ -164,8 +163,7 @@ namespace DallaTor.Common.SyncHelper
 
         private string FigureOutEndPointBasedOnType(Type t)
         {
-            string endpoint = t.Name;
-            switch (endpoint)
+            switch (t.Name)
             {
                 case "PatientDTO":
                     return "RetrievePatientURL";

@@ -42,7 +42,7 @@ namespace DallaTor.Common.SyncHelper
 
         public T SubmitPost<T>(string endpointkey, IDictionary<string, string> urlparams, object syncData) where T : IWebResultParsable, new()
         {
-            string resSerializedPayload = string.Empty;
+            string serializedPayload = string.Empty;
             try
             {
                 var endpoint = configurationLoader.GetSetting(endpointkey);
@@ -53,14 +53,14 @@ namespace DallaTor.Common.SyncHelper
                     Logger.WriteSyncLog(endpointkey, endpoint);
                 }
 
-                resSerializedPayload = JsonConvert.SerializeObject(syncData);
-                var content = new StringContent(resSerializedPayload, Encoding.UTF8, "application/json");
+                serializedPayload = JsonConvert.SerializeObject(syncData);
+                var content = new StringContent(serializedPayload, Encoding.UTF8, "application/json");
 
-                if (resSerializedPayload.Length > 0 && bool.Parse(configurationLoader.GetSetting("LogRequestExplicitly")))
+                if (serializedPayload.Length > 0 && bool.Parse(configurationLoader.GetSetting("LogRequestExplicitly")))
                 {
                     try
                     {
-                        Logger.WriteSyncLog(endpointkey, string.Format("Request: {0}", EncryptionHelper.ProtectString(resSerializedPayload)));
+                        Logger.WriteSyncLog(endpointkey, string.Format("Request: {0}", EncryptionHelper.ProtectString(serializedPayload)));
                     }
                     catch (Exception ex)
                     {
@@ -91,7 +91,7 @@ namespace DallaTor.Common.SyncHelper
             catch (Exception ex)
             {
                 Logger.Log(logger, string.Format("Submission data that failed to endpointkey[{0}]: {1}", endpointkey, ex.Message), Logger.ELogLevel.Error);
-                Logger.Log(logger, string.Format("Submission data that failed to endpointkey[{0}]: {1}", endpointkey, EncryptionHelper.ProtectString(resSerializedPayload)), Logger.ELogLevel.Debug);
+                Logger.Log(logger, string.Format("Submission data that failed to endpointkey[{0}]: {1}", endpointkey, EncryptionHelper.ProtectString(serializedPayload)), Logger.ELogLevel.Debug);
                 throw;
             }
         }
