@@ -147,7 +147,7 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log($"Failed to get Dentrix Connection String: {ex.Message}", Logger.ELogLevel.ERROR);
+        Logger.Log($"Failed to get Dentrix Connection String: {ex.Message}", Logger.ELogLevel.Error);
         GetConfiguration().SaveSetting(ConnectionStringSettingKey, string.Empty);
         replyItem.Error = ex.Message;
       }
@@ -175,8 +175,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to read practice data from Dentrix: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to read practice data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to read practice data from Dentrix: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to read practice data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to read practice data from Dentrix: {ex.Message}";
       }
       return replyItem.ToJson();
@@ -228,8 +228,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to get range data from Dentrix[{inputArgs}]: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to get range data from Dentrix[{inputArgs}]: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to get range data from Dentrix[{inputArgs}]: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to get range data from Dentrix[{inputArgs}]: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to read range data from Dentrix[{inputArgs}]: {ex.Message}";
       }
 
@@ -297,8 +297,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to validate records in Dentrix[{inputArgs}]: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to validate records in Dentrix[{inputArgs}]: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to validate records in Dentrix[{inputArgs}]: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to validate records in Dentrix[{inputArgs}]: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to validate records in Dentrix[{inputArgs}]: {ex.Message}";
       }
 
@@ -399,8 +399,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to read appointment data from Dentrix: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to read appointment data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to read appointment data from Dentrix: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to read appointment data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to read appointment data from Dentrix: {ex.Message}";
       }
 
@@ -451,8 +451,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to read patient data from Dentrix: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to read patient data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to read patient data from Dentrix: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to read patient data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to read patient data from Dentrix: {ex.Message}";
       }
 
@@ -503,8 +503,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to read provider data from Dentrix: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to read provider data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to read provider data from Dentrix: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to read provider data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to read provider data from Dentrix: {ex.Message}";
       }
 
@@ -555,8 +555,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to read provider data from Dentrix: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to read provider data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to read provider data from Dentrix: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to read provider data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to read provider data from Dentrix: {ex.Message}";
       }
 
@@ -607,8 +607,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to read room data from Dentrix: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to read room data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to read room data from Dentrix: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to read room data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to read room data from Dentrix: {ex.Message}";
       }
 
@@ -644,8 +644,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to read service data from Dentrix: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to read service data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to read service data from Dentrix: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to read service data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to read service data from Dentrix: {ex.Message}";
       }
 
@@ -696,8 +696,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to read transaction data from Dentrix: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to read transaction data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to read transaction data from Dentrix: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to read transaction data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to read transaction data from Dentrix: {ex.Message}";
       }
 
@@ -746,8 +746,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to read payment data from Dentrix: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to read payment data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to read payment data from Dentrix: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to read payment data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to read payment data from Dentrix: {ex.Message}";
       }
 
@@ -798,8 +798,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to read charge data from Dentrix: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to read charge data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to read charge data from Dentrix: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to read charge data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to read charge data from Dentrix: {ex.Message}";
       }
 
@@ -850,8 +850,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to read account aging data from Dentrix: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to read account aging data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to read account aging data from Dentrix: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to read account aging data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to read account aging data from Dentrix: {ex.Message}";
       }
 
@@ -902,8 +902,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to read insurance payment data from Dentrix: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to read insurance payment data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to read insurance payment data from Dentrix: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to read insurance payment data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to read insurance payment data from Dentrix: {ex.Message}";
       }
 
@@ -943,8 +943,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to save appointment data to Dentrix: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to save appointment data to Dentrix: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to save appointment data to Dentrix: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to save appointment data to Dentrix: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to save appointment data to Dentrix: {ex.Message}";
       }
 
@@ -974,8 +974,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to save patient data to Dentrix: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to save patient data to Dentrix: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to save patient data to Dentrix: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to save patient data to Dentrix: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to save patient data to Dentrix: {ex.Message}";
       }
 
@@ -1002,8 +1002,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to read insurance payment data from Dentrix: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to read insurance payment data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to read insurance payment data from Dentrix: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to read insurance payment data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to read insurance data from Dentrix with args: {inputArgs} : {ex.Message}";
       }
 
@@ -1039,7 +1039,7 @@ namespace DallaTor.Dentrix
       {
         string inner = ex.InnerException==null ? string.Empty : $"Inner Exception: {ex.InnerException}";
         replyItem.Error = $"Exception encountered executing GetInsured with args: {inputArgs} : {ex.Message} {inner}{Environment.NewLine}{ex.StackTrace}".Trim();
-        Logger.Log(logger, replyItem.Error, Logger.ELogLevel.ERROR);
+        Logger.Log(logger, replyItem.Error, Logger.ELogLevel.Error);
       }
 
       return replyItem.ToJson();
@@ -1079,8 +1079,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to read adjustment data from Dentrix: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to read adjustment data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to read adjustment data from Dentrix: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to read adjustment data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to read adjustment from Dentrix with args: {inputArgs} : {ex.Message}";
       }
 
@@ -1105,8 +1105,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to read clinical note data from Dentrix: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to read clinical note data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to read clinical note data from Dentrix: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to read clinical note data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to read clinical note data from Dentrix with args: {inputArgs} : {ex.Message}";
       }
 
@@ -1216,8 +1216,8 @@ namespace DallaTor.Dentrix
       }
       catch (Exception ex)
       {
-        Logger.Log(logger, $"Failed to read {type} Schedule data from Dentrix: {ex.Message}", Logger.ELogLevel.ERROR);
-        Logger.Log(logger, $"Failed to read {type} Schedule  data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.FATAL);
+        Logger.Log(logger, $"Failed to read {type} Schedule data from Dentrix: {ex.Message}", Logger.ELogLevel.Error);
+        Logger.Log(logger, $"Failed to read {type} Schedule  data from Dentrix: {ex.StackTrace}", Logger.ELogLevel.Fatal);
         replyItem.Error = $"Failed to read {type} Schedule data from Dentrix with args: {inputArgs} : {ex.Message}";
       }
 

@@ -109,7 +109,7 @@ namespace DallaTor.Core
                     {
                         throw new InvalidOperationException(String.Format("Could not locate settings file in required path: {0}", Path.GetDirectoryName(AppPath)));
                     }
-                    Logger.Log(_log, string.Format("Settings File:{0}", settingsString), Logger.ELogLevel.DEBUG);
+                    Logger.Log(_log, string.Format("Settings File:{0}", settingsString), Logger.ELogLevel.Debug);
                 }
                 return settingsString;
             }
@@ -123,7 +123,7 @@ namespace DallaTor.Core
             batchers = new Dictionary<EDataTypes, BatchSync>();
             State = ESyncState.Stopped;
             pluginWrapper = null;
-            Logger.Log(_log, "Service Runner Starting...", Logger.ELogLevel.INFO);
+            Logger.Log(_log, "Service Runner Starting...", Logger.ELogLevel.Info);
 
             if (!File.Exists(PluginFilePath))
             {
@@ -133,10 +133,10 @@ namespace DallaTor.Core
 
             if (pluginAssembly == null)
             {
-                Logger.Log(_log, string.Format("Unable to load the plugin: {0}", PluginName), Logger.ELogLevel.INFO);
+                Logger.Log(_log, string.Format("Unable to load the plugin: {0}", PluginName), Logger.ELogLevel.Info);
                 throw new FileLoadException(String.Format("Unable to load the plugin: {0}", PluginName));
             }
-            Logger.Log(_log, "Assembly Loaded Succesfully", Logger.ELogLevel.INFO);
+            Logger.Log(_log, "Assembly Loaded Succesfully", Logger.ELogLevel.Info);
 
             Type pluginType = null;
             var types = pluginAssembly.GetTypes();
@@ -170,7 +170,7 @@ namespace DallaTor.Core
 			}
 			catch (Exception e)
 			{
-				Logger.Log(_log, string.Format("Failed to start the DallaTor Service: {0}", e.Message), Logger.ELogLevel.ERROR);
+				Logger.Log(_log, string.Format("Failed to start the DallaTor Service: {0}", e.Message), Logger.ELogLevel.Error);
 			}
 		}
 
@@ -178,7 +178,7 @@ namespace DallaTor.Core
         {
             if (args != null && args.Length > 0)
             {
-                Logger.Log(_log, string.Format("Processing Arguments: {0}", args.Aggregate((i, j) => i + " " + j)), Logger.ELogLevel.DEBUG);
+                Logger.Log(_log, string.Format("Processing Arguments: {0}", args.Aggregate((i, j) => i + " " + j)), Logger.ELogLevel.Debug);
                 if (args.Contains("-u"))
                 {
                     return 0;
@@ -192,7 +192,7 @@ namespace DallaTor.Core
                     if (resp != null)
                     {
                         Int32 result = -1;
-                        Logger.Log(_log, resp.Error, Logger.ELogLevel.INFO);
+                        Logger.Log(_log, resp.Error, Logger.ELogLevel.Info);
                         if (Int32.TryParse(resp.Results, out result))
                         {
 
@@ -210,7 +210,7 @@ namespace DallaTor.Core
                                 LoginService mapSvc = new LoginService(configuration);
                                 if (!mapSvc.MapConnectorIdsToClinics(ls))
                                 {
-                                    Logger.Log(_log, "Mapping result indicates failure occured.", Logger.ELogLevel.ERROR);
+                                    Logger.Log(_log, "Mapping result indicates failure occured.", Logger.ELogLevel.Error);
                                     return -3;
                                 }
                                 if (Environment.UserInteractive)
@@ -221,7 +221,7 @@ namespace DallaTor.Core
                             }
                             else
                             {
-                                Logger.Log(_log, string.Format("Failed to retrieve practice details from PMS: {0}", details.Results), Logger.ELogLevel.FATAL);
+                                Logger.Log(_log, string.Format("Failed to retrieve practice details from PMS: {0}", details.Results), Logger.ELogLevel.Fatal);
                                 return -2;
                             }
                         }
@@ -244,7 +244,7 @@ namespace DallaTor.Core
         {
             if (args != null && args.Length > 1)
             {
-                Logger.Log(_log, string.Format("Starting with arguments: {0}", args.Aggregate((i, j) => i + " " + j)), Logger.ELogLevel.DEBUG);
+                Logger.Log(_log, string.Format("Starting with arguments: {0}", args.Aggregate((i, j) => i + " " + j)), Logger.ELogLevel.Debug);
 
             }
             {
@@ -254,7 +254,7 @@ namespace DallaTor.Core
                     throw new InvalidOperationException("Clinic Id Setup Incomplete - Run again no args");
                 }
 
-				Logger.Log(_log, string.Format("Dentrix Sync Client Started: {0}", timer.Interval), Logger.ELogLevel.INFO);
+				Logger.Log(_log, string.Format("Dentrix Sync Client Started: {0}", timer.Interval), Logger.ELogLevel.Info);
 			}
         }
 
@@ -267,7 +267,7 @@ namespace DallaTor.Core
 
         public static void Log(string logText)
         {
-            Logger.Log(_log, logText, Logger.ELogLevel.INFO);
+            Logger.Log(_log, logText, Logger.ELogLevel.Info);
         }
 
         private void InitTimer()
@@ -286,7 +286,7 @@ namespace DallaTor.Core
             }
             if (delay < 300000) delay = 300000; //at least 5 minutes
 
-            Logger.Log(_log, String.Format("Initializing startup timer with interval of {0}ms", delay), Logger.ELogLevel.INFO);
+            Logger.Log(_log, String.Format("Initializing startup timer with interval of {0}ms", delay), Logger.ELogLevel.Info);
 
             timer = new Timer();
             timer.AutoReset = false;
@@ -310,7 +310,7 @@ namespace DallaTor.Core
 
         void Timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            Logger.Log(_log, "Timer Elapsed", Logger.ELogLevel.DEBUG);
+            Logger.Log(_log, "Timer Elapsed", Logger.ELogLevel.Debug);
             timer.Stop();
             try
             {
@@ -320,8 +320,8 @@ namespace DallaTor.Core
             }
             catch (Exception ex)
             {
-                Logger.Log(_log, String.Format("Error Syncing Data {0}", ex.Message), Logger.ELogLevel.FATAL);
-                Logger.Log(_log, String.Format("Error Syncing {0}", ex.StackTrace), Logger.ELogLevel.WARN);
+                Logger.Log(_log, String.Format("Error Syncing Data {0}", ex.Message), Logger.ELogLevel.Fatal);
+                Logger.Log(_log, String.Format("Error Syncing {0}", ex.StackTrace), Logger.ELogLevel.Warn);
             }
             if (State == ESyncState.Aborting)
             {
@@ -360,8 +360,8 @@ namespace DallaTor.Core
                 }
                 catch (Exception ex)
                 {
-                    Logger.Log(String.Format("Failed to process Update Web Response({0} - {1}) result: {2} ", response.EndPointKey, response.RequestId, ex.Message), Logger.ELogLevel.ERROR);
-                    Logger.Log(String.Format("{0}", ex.StackTrace), Logger.ELogLevel.WARN);
+                    Logger.Log(String.Format("Failed to process Update Web Response({0} - {1}) result: {2} ", response.EndPointKey, response.RequestId, ex.Message), Logger.ELogLevel.Error);
+                    Logger.Log(String.Format("{0}", ex.StackTrace), Logger.ELogLevel.Warn);
                 }
                 if (updateResponse.Result.Count > 0)
                 {
@@ -376,7 +376,7 @@ namespace DallaTor.Core
 
         private void ProcessServerRequest()
         {
-            Logger.Log(_log, "Processing server request messages", Logger.ELogLevel.INFO);
+            Logger.Log(_log, "Processing server request messages", Logger.ELogLevel.Info);
             try
             {
                 if (_dataPuller == null)
@@ -389,7 +389,7 @@ namespace DallaTor.Core
             }
             catch(Exception ex)
             {
-                Logger.Log(_log,String.Format("An exception occured pulling server patient request: {0}", ex.Message), Logger.ELogLevel.ERROR);
+                Logger.Log(_log,String.Format("An exception occured pulling server patient request: {0}", ex.Message), Logger.ELogLevel.Error);
             }
         }
 
@@ -424,7 +424,7 @@ namespace DallaTor.Core
             }
             catch(Exception e)
             {
-                Logger.Log(_log,String.Format("An exception occured pulling Server Sync Dates: {0}{1}{2}", e.Message , Environment.NewLine, e.StackTrace), Logger.ELogLevel.WARN);
+                Logger.Log(_log,String.Format("An exception occured pulling Server Sync Dates: {0}{1}{2}", e.Message , Environment.NewLine, e.StackTrace), Logger.ELogLevel.Warn);
             }
         }
 
@@ -502,7 +502,7 @@ namespace DallaTor.Core
         private void DoDataSync(EDataTypes dataType)
         {
 	        if (dataType == EDataTypes.Invalid) return;
-	        Logger.Log(_log, string.Format("Processing data for type[{0}]", dataType), Logger.ELogLevel.INFO);
+	        Logger.Log(_log, string.Format("Processing data for type[{0}]", dataType), Logger.ELogLevel.Info);
 
             this.BuildBatcher(dataType);
 
@@ -600,8 +600,8 @@ namespace DallaTor.Core
             }
             catch (Exception ex)
             {
-                Logger.Log(_log, String.Format("Sync of datatype[{0}] failed with unrecoverable error: {1}", dataType, ex.Message), Logger.ELogLevel.FATAL);
-                Logger.Log(_log, String.Format("Stack Trace:{0}{1}", Environment.NewLine, ex.StackTrace), Logger.ELogLevel.WARN);
+                Logger.Log(_log, String.Format("Sync of datatype[{0}] failed with unrecoverable error: {1}", dataType, ex.Message), Logger.ELogLevel.Fatal);
+                Logger.Log(_log, String.Format("Stack Trace:{0}{1}", Environment.NewLine, ex.StackTrace), Logger.ELogLevel.Warn);
                 batcher.Errors = true;
             }
             finally
@@ -649,8 +649,8 @@ namespace DallaTor.Core
             }
             catch (Exception e)
             {
-                Logger.Log(_log, string.Format("DoFullTableSync[{0}] failed with unrecoverable error: {1}", dataType, e.Message), Logger.ELogLevel.FATAL);
-                Logger.Log(_log, string.Format("DoFullTableSync Stack Trace:{0}{1}", Environment.NewLine, e.StackTrace), Logger.ELogLevel.WARN);
+                Logger.Log(_log, string.Format("DoFullTableSync[{0}] failed with unrecoverable error: {1}", dataType, e.Message), Logger.ELogLevel.Fatal);
+                Logger.Log(_log, string.Format("DoFullTableSync Stack Trace:{0}{1}", Environment.NewLine, e.StackTrace), Logger.ELogLevel.Warn);
                 throw;
             }
         }
@@ -810,7 +810,7 @@ namespace DallaTor.Core
                     this.ProcessResult<NoteDto, Note>(dataType, batchSync, response);
                     break;
                 default:
-                    Logger.Log(_log, string.Format("Unknown Process Result Type: {0}", dataType), Logger.ELogLevel.ERROR);
+                    Logger.Log(_log, string.Format("Unknown Process Result Type: {0}", dataType), Logger.ELogLevel.Error);
                     break;
             }
 
@@ -917,7 +917,7 @@ namespace DallaTor.Core
             }
             else
             {
-                Logger.Log(_log, string.Format("ProcessResult<{0}> Request failed with error: {1}", typeof(T).Name, result.Error), Logger.ELogLevel.ERROR);
+                Logger.Log(_log, string.Format("ProcessResult<{0}> Request failed with error: {1}", typeof(T).Name, result.Error), Logger.ELogLevel.Error);
                 throw new Exception(result.Error);
             }
         }
@@ -949,7 +949,7 @@ namespace DallaTor.Core
                 if (eventargs.StartTime != null)
                 {
                     var ut = eventargs.UploadType;
-                    Logger.Log(_log, String.Format("Sync Completed for type {0}{1}", ut, eventargs.Errors ? " with errors" : String.Empty), Logger.ELogLevel.INFO);
+                    Logger.Log(_log, String.Format("Sync Completed for type {0}{1}", ut, eventargs.Errors ? " with errors" : String.Empty), Logger.ELogLevel.Info);
 
                     if (eventargs.StartTime != null && !eventargs.Errors)
                     {

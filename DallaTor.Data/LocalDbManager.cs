@@ -111,7 +111,7 @@ namespace DallaTor.Data
                     File.Delete(SQLITE_DBPATH);
                 }
                 
-                Logger.Log(logger, string.Format("Unable to complete creation of sync tables[{0}]{1}{2}", ex.Message, Environment.NewLine, ex.StackTrace), Logger.ELogLevel.ERROR);
+                Logger.Log(logger, string.Format("Unable to complete creation of sync tables[{0}]{1}{2}", ex.Message, Environment.NewLine, ex.StackTrace), Logger.ELogLevel.Error);
                 throw;
             }
             return success;
@@ -257,7 +257,7 @@ namespace DallaTor.Data
             }
             catch (Exception ex)
             {
-                Logger.Log(logger, string.Format("GetSyncedIds - There was an error reading the sqlite table[{0}]: {1}", table, ex.Message), Logger.ELogLevel.ERROR);
+                Logger.Log(logger, string.Format("GetSyncedIds - There was an error reading the sqlite table[{0}]: {1}", table, ex.Message), Logger.ELogLevel.Error);
                 throw;
             }
             return retList;
@@ -293,7 +293,7 @@ namespace DallaTor.Data
             }
             catch (Exception ex)
             {
-                Logger.Log(logger, string.Format("GetFailedIds - There was an error reading the sqlite[{0}]: {1}", type, ex.Message), Logger.ELogLevel.ERROR);
+                Logger.Log(logger, string.Format("GetFailedIds - There was an error reading the sqlite[{0}]: {1}", type, ex.Message), Logger.ELogLevel.Error);
                 throw;
             }
             return retList;
@@ -578,8 +578,8 @@ namespace DallaTor.Data
             }
             catch (Exception ex)
             {
-                Logger.Log(string.Format("Failed to write database entries for objects[{0}]: {1}", response.DataType, ex.Message), Logger.ELogLevel.ERROR);
-                Logger.Log(string.Format("Stack Trace for exception: {0}{1}{2}", ex.Message, Environment.NewLine, ex.StackTrace), Logger.ELogLevel.DEBUG);
+                Logger.Log(string.Format("Failed to write database entries for objects[{0}]: {1}", response.DataType, ex.Message), Logger.ELogLevel.Error);
+                Logger.Log(string.Format("Stack Trace for exception: {0}{1}{2}", ex.Message, Environment.NewLine, ex.StackTrace), Logger.ELogLevel.Debug);
                 throw;
             }
 

@@ -151,7 +151,7 @@ namespace DallaTor.Data
 			}
 			catch (Exception ex)
 			{
-				Logger.Log(logger, string.Format("Unable to execute scaler command(getConn): {0}", ex.Message), Logger.ELogLevel.ERROR);
+				Logger.Log(logger, string.Format("Unable to execute scaler command(getConn): {0}", ex.Message), Logger.ELogLevel.Error);
 				throw;
 			}
 		}
@@ -186,7 +186,7 @@ namespace DallaTor.Data
 			}
 			catch (Exception ex)
 			{
-				Logger.Log(logger, string.Format("Unable to execute scaler command(execute)[{0}]: {1}", queryText, ex.Message), Logger.ELogLevel.ERROR);
+				Logger.Log(logger, string.Format("Unable to execute scaler command(execute)[{0}]: {1}", queryText, ex.Message), Logger.ELogLevel.Error);
 				throw;
 			}
 			return result;
@@ -215,7 +215,7 @@ namespace DallaTor.Data
 							parameter.Value = queryParams[i].Item2;
 							if (parameter.Value == null)
 							{
-								Logger.Log(logger, string.Format("Parameter value is null for name[{0},{1}]: {2}", i, parameter.ParameterName, EncryptionHelper.ProtectString(queryText)), Logger.ELogLevel.ERROR);
+								Logger.Log(logger, string.Format("Parameter value is null for name[{0},{1}]: {2}", i, parameter.ParameterName, EncryptionHelper.ProtectString(queryText)), Logger.ELogLevel.Error);
 							}
 							cmd.Parameters.Add(parameter);
 						}
@@ -236,14 +236,14 @@ namespace DallaTor.Data
 			}
 			catch (OdbcException odbcEx)
 			{
-				Logger.Log(logger, string.Format("Unhandled OdbcException executing query[{0},{1}]: {2}", odbcEx.ErrorCode, odbcEx.Message, EncryptionHelper.ProtectString(queryText)), Logger.ELogLevel.ERROR);
-				Logger.Log(logger, string.Format("Unhandled OdbcException executing query, param count: {0}", queryParams.Count), Logger.ELogLevel.INFO);
+				Logger.Log(logger, string.Format("Unhandled OdbcException executing query[{0},{1}]: {2}", odbcEx.ErrorCode, odbcEx.Message, EncryptionHelper.ProtectString(queryText)), Logger.ELogLevel.Error);
+				Logger.Log(logger, string.Format("Unhandled OdbcException executing query, param count: {0}", queryParams.Count), Logger.ELogLevel.Info);
 				throw;
 			}
 			catch (Exception ex)
 			{
-				Logger.Log(logger, string.Format("Unhandled Exception executing query[{0}]: {1}", ex.Message, EncryptionHelper.ProtectString(queryText)), Logger.ELogLevel.ERROR);
-				Logger.Log(logger, string.Format("Unhandled Exception executing query, param count: {0}", queryParams.Count), Logger.ELogLevel.INFO);
+				Logger.Log(logger, string.Format("Unhandled Exception executing query[{0}]: {1}", ex.Message, EncryptionHelper.ProtectString(queryText)), Logger.ELogLevel.Error);
+				Logger.Log(logger, string.Format("Unhandled Exception executing query, param count: {0}", queryParams.Count), Logger.ELogLevel.Info);
 				throw;
 			}
 			return list;

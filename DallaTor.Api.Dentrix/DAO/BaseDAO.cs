@@ -66,7 +66,7 @@ namespace DallaTor.Dentrix.DAO
 
                 if (logSql)
                 {
-                    Logger.Log($"{logString}[{typeof(T).Name}]: {rowsProcessed}", Logger.ELogLevel.DEBUG_L);
+                    Logger.Log($"{logString}[{typeof(T).Name}]: {rowsProcessed}", Logger.ELogLevel.Debug);
                 }
             }
         }
@@ -87,7 +87,7 @@ namespace DallaTor.Dentrix.DAO
                     }
                     if (logSql)
                     {
-                        Logger.Log($"Executing query with param: {command.CommandText}", Logger.ELogLevel.DEBUG_L);
+                        Logger.Log($"Executing query with param: {command.CommandText}", Logger.ELogLevel.Debug);
                     }
                     var detail = $"Read All";
                     ExecutePopulateReader(returnValue, command, detail);
@@ -109,7 +109,7 @@ namespace DallaTor.Dentrix.DAO
 
                     if (logSql)
                     {
-                        Logger.Log($"Executing query with param: {command.CommandText}", Logger.ELogLevel.DEBUG_L);
+                        Logger.Log($"Executing query with param: {command.CommandText}", Logger.ELogLevel.Debug);
                     }
                     ExecutePopulateReader(returnValue, command, "Targeted Query");
                 }
@@ -129,7 +129,7 @@ namespace DallaTor.Dentrix.DAO
                     command.CommandText = GetIdentityOnlyCommand();
                     if (logSql)
                     {
-                        Logger.Log($"Executing query with param: {command.CommandText}", Logger.ELogLevel.DEBUG_L);
+                        Logger.Log($"Executing query with param: {command.CommandText}", Logger.ELogLevel.Debug);
                     }
                     using (var dbReader = command.ExecuteReader())
                     {
@@ -142,7 +142,7 @@ namespace DallaTor.Dentrix.DAO
 
                         if (logSql)
                         {
-                            Logger.Log($"Identities read[{typeof(T).Name}]: {rowsProcessed}", Logger.ELogLevel.DEBUG_L);
+                            Logger.Log($"Identities read[{typeof(T).Name}]: {rowsProcessed}", Logger.ELogLevel.Debug);
                         }
                     }
                 }

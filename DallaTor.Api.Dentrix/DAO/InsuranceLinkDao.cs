@@ -327,8 +327,8 @@ WHERE pat.secmedinsuredid != 0  {3}
             }
             catch (Exception e)
             {
-                Logger.Log(logger, string.Format("An exception occured populating object: {0}", e.Message), Logger.ELogLevel.FATALERROR);
-                Logger.Log(logger, string.Format("Failed to populate insurance link object: {0}", e.StackTrace), Logger.ELogLevel.DEBUG);
+                Logger.Log(logger, string.Format("An exception occured populating object: {0}", e.Message), Logger.ELogLevel.Fatal);
+                Logger.Log(logger, string.Format("Failed to populate insurance link object: {0}", e.StackTrace), Logger.ELogLevel.Debug);
                 throw;
             }
         }

@@ -238,7 +238,7 @@ WHERE
 				{
 					if (!LoggedNotCompatibleMessage)
 					{
-                        DallaTor.Logging.Logger.Log(logger, "Failed to query Start/Completion date fields from Dentrix.  This version of Dentrix may not support them.", Logger.ELogLevel.INFO);
+                        DallaTor.Logging.Logger.Log(logger, "Failed to query Start/Completion date fields from Dentrix.  This version of Dentrix may not support them.", Logger.ELogLevel.Info);
 						LoggedNotCompatibleMessage = true;
 					}
 				}
@@ -315,7 +315,7 @@ WHERE
 			}
 			catch (Exception ex)
 			{
-                DallaTor.Logging.Logger.Log(logger, string.Format("An exception occured parsing Dentrix procedure record[{0}]: {1}\n{2}", trans.TransID, ex.Message, ex.StackTrace), Logger.ELogLevel.ERROR);
+                DallaTor.Logging.Logger.Log(logger, string.Format("An exception occured parsing Dentrix procedure record[{0}]: {1}\n{2}", trans.TransID, ex.Message, ex.StackTrace), Logger.ELogLevel.Error);
 				throw;
 			}
 			return trans;

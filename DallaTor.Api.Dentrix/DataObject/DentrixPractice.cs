@@ -45,7 +45,7 @@ namespace DallaTor.Dentrix.DataObject
 			}
 			catch (Exception ex)
 			{
-				Logger.Log(logger, string.Format("Failed to populate DentrixPractice record: {0}", ex.Message), Logger.ELogLevel.Warning);
+				Logger.Log(logger, string.Format("Failed to populate DentrixPractice record: {0}", ex.Message), Logger.ELogLevel.Warn);
 			}
 			return null;
 		}

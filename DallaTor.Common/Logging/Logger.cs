@@ -20,15 +20,7 @@ namespace DallaTor.Logging
             Error,
             Debug,
             Info,
-            Warn,
-            FATAL = Fatal,
-            ERROR = Error,
-            DEBUG = Debug,
-            INFO = Info,
-            WARN = Warn,
-            DEBUG_L = Debug,
-            Warning = Warn,
-            FATALERROR = Fatal
+            Warn
         }
 
         static private readonly Object _log = GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
@@ -41,7 +33,7 @@ namespace DallaTor.Logging
         /// <summary>
         /// Check if we should write the log, based on the level
         /// </summary>
-        static bool IsErrorLevelEnabled(ELogLevel level)
+        static bool IsLogLevelEnabled(ELogLevel level)
         {
             switch (level)
             {
@@ -102,7 +94,6 @@ namespace DallaTor.Logging
             {
                 var folderPath = Path.Combine(Path.GetTempPath(), "BelmeTix");
                 var filePath = Path.Combine(folderPath, $"{tableName}.SubmitLog");
-                var file = new FileInfo(filePath);
                 if (!Directory.Exists(folderPath))
                     Directory.CreateDirectory(folderPath);
                 FileInfo info = new FileInfo(filePath);
@@ -137,7 +128,7 @@ namespace DallaTor.Logging
         static public void Log(object log, string logText, ELogLevel level = ELogLevel.Error)
         {
             ConfigureLogging();
-            if (IsErrorLevelEnabled(level))
+            if (IsLogLevelEnabled(level))
             {
                 WriteLog(log, logText, level);
             }
@@ -162,7 +153,7 @@ namespace DallaTor.Logging
             {
                 ConfigureLogging();
 
-                if (IsErrorLevelEnabled(eLevel))
+                if (IsLogLevelEnabled(eLevel))
                 {
                     WriteLog(_log, logText, eLevel);
                 }
