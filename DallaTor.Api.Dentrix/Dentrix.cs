@@ -48,9 +48,7 @@ namespace DallaTor.Dentrix
     /// <returns></returns>
     private string CleanArgs(string args)
     {
-      args = args?.ToUpper() ?? string.Empty;
-
-      return args;
+      return args?.ToUpper() ?? string.Empty;
     }
 
     #region constructors
@@ -96,8 +94,7 @@ namespace DallaTor.Dentrix
     /// <returns></returns>
     private byte[] GetEntropy()
     {
-      string KeyText = Process.GetCurrentProcess().MainModule.FileName;
-      return Encoding.ASCII.GetBytes(KeyText);
+      return Encoding.ASCII.GetBytes(Process.GetCurrentProcess().MainModule.FileName);
     }
 
     /// <summary>Gets a Dentrix DB connection</summary>
@@ -164,7 +161,7 @@ namespace DallaTor.Dentrix
       ApiResponse replyItem = new ApiResponse();
       try
       {
-        List<DataObjectBase> results = sqlHelper .GetDataObjects<PracticeRecord>(
+        List<DataObjectBase> results = sqlHelper.GetDataObjects<PracticeRecord>(
             GetDentrixDbConnection, new DentrixPractice());
         if (results == null)
           return replyItem.ToJson();
@@ -631,8 +628,8 @@ namespace DallaTor.Dentrix
 
       try
       {
-        ProcedureCodeDao opDao = new ProcedureCodeDao(GetConfiguration());
-        List<DentrixProcedureCode> recs = opDao.ReadAllObjects(accessor, new DateTime(1900, 1, 1));
+        ProcedureCodeDao procCodeDao = new ProcedureCodeDao(GetConfiguration());
+        List<DentrixProcedureCode> recs = procCodeDao.ReadAllObjects(accessor, new DateTime(1900, 1, 1));
 
         foreach (var rec in recs)
           rec.PracticeID = 1;
@@ -875,7 +872,7 @@ namespace DallaTor.Dentrix
       try
       {
         string args = CleanArgs(inputArgs);
-        InsurancePaymentDao provDao = new InsurancePaymentDao(GetConfiguration());
+        InsurancePaymentDao insPayDao = new InsurancePaymentDao(GetConfiguration());
         List<DataObjectBase> recs = new List<DataObjectBase>();
         DateTime dateRange;
         var wasOk = sqlHelper.WasDateTimeArgs( args, out dateRange);
@@ -884,11 +881,11 @@ namespace DallaTor.Dentrix
         if (sqlHelper.WasMinMaxArgs(args, out minval, out maxval))
         {
           recs.AddRange(sqlHelper.GetDataObjects<Common.Data.InsurancePayment>(
-            GetDentrixDbConnection, provDao, args));
+            GetDentrixDbConnection, insPayDao, args));
         }
         else
         {
-          recs.AddRange(provDao.ReadAllObjects(accessor,dateRange));
+          recs.AddRange(insPayDao.ReadAllObjects(accessor,dateRange));
         }
         foreach (var result in recs)
         {
@@ -1180,8 +1177,8 @@ namespace DallaTor.Dentrix
 
         for (int i = resources.Count-1; i >=0; i--)
         {
-          var temp = resources[i] as DentrixResourceSchedule;
-          if (temp != null && temp.Date != DateTime.MinValue && temp.Date < ResourceDataConverter.EpochDate)
+          var schedule = resources[i] as DentrixResourceSchedule;
+          if (schedule != null && schedule.Date != DateTime.MinValue && schedule.Date < ResourceDataConverter.EpochDate)
           {
             resources.RemoveAt(i);
           } 

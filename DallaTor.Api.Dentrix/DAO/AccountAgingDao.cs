@@ -8,7 +8,7 @@ namespace DallaTor.Dentrix.DAO
 {
     public class AccountAgingDao : BaseDAO<AccountAging>, IDataQueryable
     {
-        public override string RowIdentiferColumnName
+        public override string RowIdentifierColumnName
         {
             get { return "guarid"; }
         }

@@ -8,7 +8,7 @@ namespace DallaTor.Dentrix.DAO
 {
     public class AdjustmentDao : BaseDAO<Adjustment>, IDataQueryable
     {
-        public override string RowIdentiferColumnName
+        public override string RowIdentifierColumnName
         {
             get { return "procid"; }
         }

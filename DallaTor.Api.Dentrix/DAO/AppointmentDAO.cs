@@ -17,9 +17,9 @@ namespace DallaTor.Dentrix.DAO
 {
     public class AppointmentDAO : BaseDAO<Appointment>, IDataQueryable
     {
-        private readonly IQueryHelper queryhelper;
+        private readonly IQueryHelper queryHelper;
 
-        public override string RowIdentiferColumnName => "apptid";
+        public override string RowIdentifierColumnName => "apptid";
 
         public override string TableName => "admin.appt";
 
@@ -113,9 +113,9 @@ from
             return command;
         }
 
-        public AppointmentDAO(IQueryHelper queryhelper, IConfigurationLoader loader) : base(loader)
+        public AppointmentDAO(IQueryHelper queryHelper, IConfigurationLoader loader) : base(loader)
         {
-            this.queryhelper = queryhelper;
+            this.queryHelper = queryHelper;
         }
 
 
@@ -286,7 +286,7 @@ from
                             var param = new List<Tuple<string, object>>() { new Tuple<string, object>("apptid", appt.AppointmentId.Value) };
                             var apptFound = new List<DataObjectBase>();
                             var cmd = $"{GenerateBaseCommand()} WHERE appt.apptid = ?";
-                            queryhelper.ExecuteSelect<Appointment>(this, apptFound, param, cmd, conn);
+                            queryHelper.ExecuteSelect<Appointment>(this, apptFound, param, cmd, conn);
                             var existing = apptFound.FirstOrDefault();
                             if (existing == null)
                             {
@@ -295,7 +295,7 @@ from
                             var existingDto = existing.GetDto<AppointmentDTO>();
                             EnoughMatchingDataToUpdate(appt, existingDto);
 
-                            if (GenerateXmlAndUpdate(queryhelper, conn, appt, existingDto, out message))
+                            if (GenerateXmlAndUpdate(queryHelper, conn, appt, existingDto, out message))
                             {
                                 success = true;
                             }
@@ -307,17 +307,17 @@ from
                     }
                     else
                     {
-                        EnsureDetailPresentForNewAppointment(queryhelper, conn, appt);
+                        EnsureDetailPresentForNewAppointment(queryHelper, conn, appt);
                         if (appt.NewPatientInfo != null)
                         {
-                            if (GenerateXmlAndInsertNewPatientAppointment(queryhelper, conn, appt, out message))
+                            if (GenerateXmlAndInsertNewPatientAppointment(queryHelper, conn, appt, out message))
                             {
                                 success = true;
                             }
                         }
                         else
                         {
-                            if (GenerateXmlAndInsertPatientAppointment(queryhelper, conn, appt, out message))
+                            if (GenerateXmlAndInsertPatientAppointment(queryHelper, conn, appt, out message))
                             {
                                 success = true;
                             }
@@ -332,7 +332,7 @@ from
             return success;
         }
 
-        private void EnsureDetailPresentForNewAppointment(IQueryHelper queryhelper, IDbConnection conn, AppointmentDTO appt)
+        private void EnsureDetailPresentForNewAppointment(IQueryHelper queryHelper, IDbConnection conn, AppointmentDTO appt)
         {
             if (Convert.ToInt32(appt.PatientId) == 0) 
             {
@@ -402,17 +402,17 @@ from
             }
         }
 
-        private bool GenerateXmlAndUpdate(IQueryHelper queryhelper, IDbConnection conn, AppointmentDTO writeMe, AppointmentDTO localAppt, out string message)
+        private bool GenerateXmlAndUpdate(IQueryHelper queryHelper, IDbConnection conn, AppointmentDTO writeMe, AppointmentDTO localAppt, out string message)
         {
             message = "Unknown error writing appointment";
             try
             {
                 var procCodes = new List<DataObjectBase>();
                 var procDao = new ProcedureCodeDao(config);
-                queryhelper.ExecuteSelect<DentrixProcedureCode>(procDao, procCodes, null, procDao.GenerateBaseCommand(), conn);
+                queryHelper.ExecuteSelect<DentrixProcedureCode>(procDao, procCodes, null, procDao.GenerateBaseCommand(), conn);
                 if (writeMe.Deleted)
                 {
-                    queryhelper.ExecuteScalarQuery(conn, "CALL admin.sp_deletepatientappointment(?,?)", new List<Tuple<string, object>>() {
+                    queryHelper.ExecuteScalarQuery(conn, "CALL admin.sp_deletepatientappointment(?,?)", new List<Tuple<string, object>>() {
                         new Tuple<string, object>("@apptId", writeMe.AppointmentId.Value),
                         new Tuple<string, object>("@userId", DBNull.Value),
                     });
@@ -420,12 +420,12 @@ from
                 else
                 {
                     var apptXml = new AppointmentXmlConverter(procCodes.Cast<DentrixProcedureCode>().ToList()).Convert(writeMe, localAppt);
-                    queryhelper.ExecuteScalarQuery(conn, "CALL admin.sp_editpatientappointment(?,?)", new List<Tuple<string, object>>() {
+                    queryHelper.ExecuteScalarQuery(conn, "CALL admin.sp_editpatientappointment(?,?)", new List<Tuple<string, object>>() {
                         new Tuple<string, object>("@xml", apptXml),
                         new Tuple<string, object>("@note", DBNull.Value)
                     });
 
-                    AppendNote(queryhelper, conn, writeMe);
+                    AppendNote(queryHelper, conn, writeMe);
                 }
                 return true;
             }
@@ -436,32 +436,32 @@ from
             return false;
         }
 
-        private void AppendNote(IQueryHelper queryhelper, IDbConnection conn, AppointmentDTO writeMe)
+        private void AppendNote(IQueryHelper queryHelper, IDbConnection conn, AppointmentDTO writeMe)
         {
             if (!string.IsNullOrWhiteSpace(writeMe.AppendNote))
             {
-                queryhelper.ExecuteScalarQuery(conn, "CALL admin.sp_addappointmentnote(?,?)", new List<Tuple<string, object>>() {
+                queryHelper.ExecuteScalarQuery(conn, "CALL admin.sp_addappointmentnote(?,?)", new List<Tuple<string, object>>() {
                         new Tuple<string, object>("@apptId", writeMe.AppointmentId.Value),
                         new Tuple<string, object>("@noteText", writeMe.AppendNote),
                     });
             }
         }
 
-        private bool GenerateXmlAndInsertNewPatientAppointment(IQueryHelper queryhelper, IDbConnection conn, AppointmentDTO appt, out string message)
+        private bool GenerateXmlAndInsertNewPatientAppointment(IQueryHelper queryHelper, IDbConnection conn, AppointmentDTO appt, out string message)
         {
             message = "Unknown error writting appointment";
             try
             {
-                var converter = new AppointmentXmlConverter(GetProcedureCodes(queryhelper, conn).Cast<DentrixProcedureCode>().ToList());
+                var converter = new AppointmentXmlConverter(GetProcedureCodes(queryHelper, conn).Cast<DentrixProcedureCode>().ToList());
                 var newPatientXml = converter.ConvertNewPatientInfo(appt);
                 var apptXml = converter.Convert(appt);
-                appt.AppointmentId = Convert.ToInt32(queryhelper.ExecuteScalarQuery(conn, "CALL admin.sp_addnewpatientappointment(?,?,?)", new List<Tuple<string, object>>() {
+                appt.AppointmentId = Convert.ToInt32(queryHelper.ExecuteScalarQuery(conn, "CALL admin.sp_addnewpatientappointment(?,?,?)", new List<Tuple<string, object>>() {
                     new Tuple<string, object>("@newpatientinfo", newPatientXml),
                     new Tuple<string, object>("@xml", apptXml),
                     new Tuple<string, object>("@note",  DBNull.Value),
                 }));
 
-                AppendNote(queryhelper, conn, appt);
+                AppendNote(queryHelper, conn, appt);
 
                 return true;
             }
@@ -472,22 +472,22 @@ from
             return false;
         }
 
-        private List<DataObjectBase> GetProcedureCodes(IQueryHelper queryhelper, IDbConnection conn)
+        private List<DataObjectBase> GetProcedureCodes(IQueryHelper queryHelper, IDbConnection conn)
         {
             var procCodes = new List<DataObjectBase>();
             var procDao = new ProcedureCodeDao(config);
-            queryhelper.ExecuteSelect<DentrixProcedureCode>(procDao, procCodes, null, procDao.GenerateBaseCommand(), conn);
+            queryHelper.ExecuteSelect<DentrixProcedureCode>(procDao, procCodes, null, procDao.GenerateBaseCommand(), conn);
             return procCodes;
         }
 
-        private bool GenerateXmlAndInsertPatientAppointment(IQueryHelper queryhelper, IDbConnection conn, AppointmentDTO appt, out string message)
+        private bool GenerateXmlAndInsertPatientAppointment(IQueryHelper queryHelper, IDbConnection conn, AppointmentDTO appt, out string message)
         {
-            var converter = new AppointmentXmlConverter(GetProcedureCodes(queryhelper, conn).Cast<DentrixProcedureCode>().ToList());
+            var converter = new AppointmentXmlConverter(GetProcedureCodes(queryHelper, conn).Cast<DentrixProcedureCode>().ToList());
             var apptXml = converter.Convert(appt);
             object newAppt = null;
             try
             {
-                newAppt = queryhelper.ExecuteScalarQuery(conn, "CALL admin.sp_addpatientappointment(?,?)", new List<Tuple<string, object>>() {
+                newAppt = queryHelper.ExecuteScalarQuery(conn, "CALL admin.sp_addpatientappointment(?,?)", new List<Tuple<string, object>>() {
                     new Tuple<string, object>("@xml", apptXml),
                     new Tuple<string, object>("@note",  DBNull.Value),
                 });
@@ -501,7 +501,7 @@ from
             appt.AppointmentId = apptId;
             message = "Success";
 
-            AppendNote(queryhelper, conn, appt);
+            AppendNote(queryHelper, conn, appt);
 
             return true;
         }

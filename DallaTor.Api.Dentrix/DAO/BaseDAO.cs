@@ -60,8 +60,7 @@ namespace DallaTor.Dentrix.DAO
                 while (dbReader.Read())
                 {
                     rowsProcessed++;
-                    var readItem = PopulateFromReader(dbReader);
-                    returnValue.Add(readItem);
+                    returnValue.Add(PopulateFromReader(dbReader));
                 }
 
                 if (logSql)
@@ -89,8 +88,7 @@ namespace DallaTor.Dentrix.DAO
                     {
                         Logger.Log($"Executing query with param: {command.CommandText}", Logger.ELogLevel.Debug);
                     }
-                    var detail = $"Read All";
-                    ExecutePopulateReader(returnValue, command, detail);
+                    ExecutePopulateReader(returnValue, command, "Read All");
                 }
             }
             return returnValue;
@@ -153,7 +151,7 @@ namespace DallaTor.Dentrix.DAO
 
         public virtual string GetIdentityOnlyCommand()
         {
-            return $"SELECT {this.RowIdentiferColumnName} FROM {this.TableName}";
+            return $"SELECT {this.RowIdentifierColumnName} FROM {this.TableName}";
         }
 
         /// <summary>
@@ -163,7 +161,7 @@ namespace DallaTor.Dentrix.DAO
         public virtual string GetIdentitySelectInCommand(string inClause)
         {
             var baseCommand = this.GenerateBaseCommand() ;
-            return $"{baseCommand} {(ContainsWhere.IsMatch(baseCommand) ? "AND" : "WHERE" )} {this.RowIdentiferColumnName} IN( {inClause} ) ";   
+            return $"{baseCommand} {(ContainsWhere.IsMatch(baseCommand) ? "AND" : "WHERE" )} {this.RowIdentifierColumnName} IN( {inClause} ) ";   
         }
         /// <summary>
         /// Creates an IDB Data Parameter
@@ -174,10 +172,10 @@ namespace DallaTor.Dentrix.DAO
         /// <returns></returns>
         protected static IDbDataParameter CreateParameter(object paramValue, DbType paramType, IDbCommand command)
         {
-            var outPram = command.CreateParameter();
-            outPram.DbType = paramType;
-            outPram.Value = paramValue;
-            return outPram;
+            var parameter = command.CreateParameter();
+            parameter.DbType = paramType;
+            parameter.Value = paramValue;
+            return parameter;
         }
         /// <summary>
         /// Returns true if the DAO supports delete actions
@@ -190,7 +188,7 @@ namespace DallaTor.Dentrix.DAO
 
         
 
-        public abstract string RowIdentiferColumnName { get; }
+        public abstract string RowIdentifierColumnName { get; }
 
         public abstract string TableName { get; }
 

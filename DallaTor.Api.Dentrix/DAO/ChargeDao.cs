@@ -11,7 +11,7 @@ namespace DallaTor.Dentrix.DAO
     public class ChargeDao : BaseDAO<Charge>, IDataQueryable
     {
 
-        public override string RowIdentiferColumnName 
+        public override string RowIdentifierColumnName 
         { 
             get
             {

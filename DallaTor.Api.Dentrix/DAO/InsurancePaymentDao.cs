@@ -10,7 +10,7 @@ namespace DallaTor.Dentrix.DAO
     public class InsurancePaymentDao : BaseDAO<InsurancePayment>, IDataQueryable
     {
 
-        public override string RowIdentiferColumnName
+        public override string RowIdentifierColumnName
         {
             get
             {

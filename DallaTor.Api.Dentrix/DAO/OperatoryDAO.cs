@@ -10,7 +10,7 @@ namespace DallaTor.Dentrix.DAO
     public class OperatoryDAO : BaseDAO<Room>, IDataQueryable
     {
 
-        public override string RowIdentiferColumnName
+        public override string RowIdentifierColumnName
         {
             get
             {

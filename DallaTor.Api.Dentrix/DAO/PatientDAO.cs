@@ -19,7 +19,7 @@ namespace DallaTor.Dentrix.DAO
    {
       private static Logger logger = new Logger(typeof(PatientDAO));
 
-      public override string RowIdentiferColumnName
+      public override string RowIdentifierColumnName
       {
          get { return "patid"; }
       }
@@ -254,7 +254,7 @@ FROM
          return success;
       }
 
-      private void AddCommandParamter(IDbCommand command, string paramName, DbType type, object value)
+      private void AddCommandParameter(IDbCommand command, string paramName, DbType type, object value)
       {
          IDbDataParameter param = command.CreateParameter();
          param.DbType = type;

@@ -10,7 +10,7 @@ namespace DallaTor.Dentrix.DAO
 {
    public class PatientPaymentDao : BaseDAO<PatientPayment>, IDataQueryable
    {
-      public override string RowIdentiferColumnName
+      public override string RowIdentifierColumnName
       {
          get { return "procid"; }
       }

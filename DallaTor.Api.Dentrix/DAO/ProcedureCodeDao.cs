@@ -29,7 +29,7 @@ from
    admin.proccode
 ";
 
-      public override string RowIdentiferColumnName
+      public override string RowIdentifierColumnName
       {
          get { return "proccodeid"; }
       }

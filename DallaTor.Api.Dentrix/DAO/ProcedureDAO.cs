@@ -331,7 +331,7 @@ WHERE
             return this.PopulateFromReader(rdr);
         }
 
-        public override string RowIdentiferColumnName
+        public override string RowIdentifierColumnName
         {
             get { return "ProcId"; }
         }

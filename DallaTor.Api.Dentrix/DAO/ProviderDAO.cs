@@ -45,7 +45,7 @@ WHERE
             command.Parameters.Add(CreateParameter(lastSyncTime, System.Data.DbType.DateTime, command));
         }
 
-        public override string RowIdentiferColumnName
+        public override string RowIdentifierColumnName
         {
             get { return "idnum"; }
         }

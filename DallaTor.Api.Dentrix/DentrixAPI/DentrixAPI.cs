@@ -60,8 +60,8 @@ namespace DallaTor.Dentrix.DentrixAPI
 			string returnValue = defaultValue;  // default value.
 			RegistryKey regKey = null; try {
 				string hive = DENTRIX_REGISTRY_KEY + section;
-				RegistryKey AbnormalRegKey = RegistryKey.OpenBaseKey(localMachine ? RegistryHive.LocalMachine : RegistryHive.CurrentUser, RegistryView.Registry32);
-				regKey = AbnormalRegKey.OpenSubKey(hive);
+				RegistryKey baseKey = RegistryKey.OpenBaseKey(localMachine ? RegistryHive.LocalMachine : RegistryHive.CurrentUser, RegistryView.Registry32);
+				regKey = baseKey.OpenSubKey(hive);
 				if(regKey != null)
 				{
 					object value = regKey.GetValue(key);
@@ -95,10 +95,10 @@ namespace DallaTor.Dentrix.DentrixAPI
 		/// </summary>
 		public static string GetBelmeTixCommonPath()
 		{
-			string RLPath = Path.Combine(GetDentrixCommonPath(), "BelmeTix");
-			if(!Directory.Exists(RLPath))
-				Directory.CreateDirectory(RLPath);  // If don't have access, this will throw an exception.
-			return RLPath;
+			string commonPath = Path.Combine(GetDentrixCommonPath(), "BelmeTix");
+			if(!Directory.Exists(commonPath))
+				Directory.CreateDirectory(commonPath);  // If don't have access, this will throw an exception.
+			return commonPath;
 		}
 
 		/// <summary>
