@@ -207,9 +207,9 @@ from
                 }
                 if (!dbReader.IsDBNull(dbReader.GetOrdinal("notetext")))
                 {
-                    var str = Convert.ToString(dbReader["notetext"]);
-                    var phone = (str != null && string.IsNullOrWhiteSpace(str) ? String.Empty : str.Split("\r\n".ToArray()).FirstOrDefault().TrimStart().Trim());
-                    var email = (str != null && string.IsNullOrWhiteSpace(str) ? String.Empty : str.Split("\r\n".ToArray()).LastOrDefault().TrimStart().Trim());
+                    var noteText = Convert.ToString(dbReader["notetext"]);
+                    var phone = (noteText != null && string.IsNullOrWhiteSpace(noteText) ? String.Empty : noteText.Split("\r\n".ToArray()).FirstOrDefault().TrimStart().Trim());
+                    var email = (noteText != null && string.IsNullOrWhiteSpace(noteText) ? String.Empty : noteText.Split("\r\n".ToArray()).LastOrDefault().TrimStart().Trim());
                     if (!String.IsNullOrWhiteSpace(phone))
                     {
                         appt.NewPatientInfo.PhoneNumbers.Add(new Phone()

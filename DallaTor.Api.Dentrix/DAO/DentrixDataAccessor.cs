@@ -16,21 +16,21 @@ namespace DallaTor.Dentrix.DAO
     public class DentrixDataAccessor : IDataAccessor
     {
         const string SettingsKey = "ConnString";
-        private SecureString data;
+        private SecureString connectionDetail;
         private object logger = Logger.GetLogger(typeof(DentrixDataAccessor));
 
-        private readonly IConfigurationLoader ConfigurationLoader;
+        private readonly IConfigurationLoader configurationLoader;
 
 
         public DentrixDataAccessor(IConfigurationLoader configurationLoader)
         {
-            this.data = new SecureString();
-            this.ConfigurationLoader = configurationLoader;
+            this.connectionDetail = new SecureString();
+            this.configurationLoader = configurationLoader;
         }
 
         private void GetConnectionDetail()
         {
-            string connectionString = ConfigurationLoader.GetSetting(SettingsKey);
+            string connectionString = configurationLoader.GetSetting(SettingsKey);
             if (!String.IsNullOrWhiteSpace(connectionString))
             {
                 try
@@ -60,10 +60,10 @@ namespace DallaTor.Dentrix.DAO
                 byte[] entropy = GetEntropy();
                 byte[] encrypted = EncryptionHelper.MachineEncryptData(plaintext, entropy);
 
-                ConfigurationLoader.SaveSetting(SettingsKey, Convert.ToBase64String(encrypted));
+                configurationLoader.SaveSetting(SettingsKey, Convert.ToBase64String(encrypted));
             }
 
-            data = connectionString.ToSecureString();
+            connectionDetail = connectionString.ToSecureString();
         }
         /// <summary>
         /// To be honest, there's no "right" way to do this.  By publishing the program publically so anyone can see exactly how this works,
@@ -88,12 +88,12 @@ namespace DallaTor.Dentrix.DAO
         /// <returns></returns>
         public IDbConnection GenConnection()
         {
-            if (data.Length == 0)
+            if (connectionDetail.Length == 0)
             {
                 GetConnectionDetail();
             }
 
-            return new OdbcConnection(data.UnpackString());
+            return new OdbcConnection(connectionDetail.UnpackString());
         }
     }
 }

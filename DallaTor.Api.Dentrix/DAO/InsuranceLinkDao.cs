@@ -16,7 +16,7 @@ namespace DallaTor.Dentrix.DAO
             queryParams.Add(new Tuple<string, object>("lastmod2", lastModTime));
             queryParams.Add(new Tuple<string, object>("lastmod3", lastModTime));
             queryParams.Add(new Tuple<string, object>("lastmod4", lastModTime));
-            return string.Format(SelectInsured_Base,
+            return string.Format(SelectInsuredBase,
                 " AND insured.automodifiedtimestamp >= ?",
                 " AND insured.automodifiedtimestamp >= ?",
                 " AND insured.automodifiedtimestamp >= ?",
@@ -25,14 +25,14 @@ namespace DallaTor.Dentrix.DAO
 
         public string GetMinMaxSelectQuery(int min, int max)
         {
-            return string.Format(SelectInsured_Base,
+            return string.Format(SelectInsuredBase,
                 string.Format(" AND pat.priminsuredid BETWEEN {0} AND {1}", min, max),
                 string.Format(" AND pat.secinsuredid BETWEEN {0} AND {1}", min, max),
                 string.Format(" AND pat.primmedinsuredid BETWEEN {0} AND {1}", min, max),
                 string.Format(" AND pat.secmedinsuredid BETWEEN {0} AND {1}", min, max));
         }
 
-        private string SelectInsured_Base = @"
+        private string SelectInsuredBase = @"
 
 SELECT
    pat.automodifiedtimestamp pat_last_mod,

@@ -126,7 +126,7 @@ FROM
             retv.PatientGUID = Convert.ToString(dbReader["patguid"]);
             retv.ResponsiblePartyID = Convert.ToInt32(dbReader["guarid"]);
             retv.Gender = Convert.ToByte(dbReader["gender"]);
-            retv.IsInsuranceSubcscriber = Convert.ToBoolean(dbReader["isinssubcriber"]);
+            retv.IsInsuranceSubscriber = Convert.ToBoolean(dbReader["isinssubcriber"]);
             retv.Status = Convert.ToByte(dbReader["status"]);
             retv.DentistPreferred = Convert.ToString(dbReader["primprovid"]).Trim();
             retv.HygienistPreferred = Convert.ToString(dbReader["secprovid"]).Trim();
@@ -158,9 +158,9 @@ FROM
          }
       }
 
-      public bool WriteData(IDbConnection conn, PatientDTO pat, out string FailureMessage)
+      public bool WriteData(IDbConnection conn, PatientDTO pat, out string failureMessage)
       {
-         FailureMessage = string.Empty;
+         failureMessage = string.Empty;
          if (conn == null)
          {
             throw new InvalidOperationException("A connection is required to write patient data");
@@ -238,16 +238,16 @@ FROM
             catch (OdbcException ex)
             {
                OdbcError error = ex.Errors.Count > 0 ? ex.Errors[0] : null;
-               FailureMessage = string.Format("Error was encountered writing patient: [{0}]{1}", error == null ? ex.ErrorCode : error.NativeError, error == null ? ex.Message : error.Message);
-               logger.LogMessage(FailureMessage, Logger.ELogLevel.Error);
-               logger.LogMessage(string.Format("{0}: {1}", FailureMessage, ex.StackTrace), Logger.ELogLevel.Debug);
+               failureMessage = string.Format("Error was encountered writing patient: [{0}]{1}", error == null ? ex.ErrorCode : error.NativeError, error == null ? ex.Message : error.Message);
+               logger.LogMessage(failureMessage, Logger.ELogLevel.Error);
+               logger.LogMessage(string.Format("{0}: {1}", failureMessage, ex.StackTrace), Logger.ELogLevel.Debug);
                logger.LogMessage(string.Format("Dentrix Exception Code Encountered: {0}", EncryptionHelper.ProtectString(JsonHelper.ToJson(pat))), Logger.ELogLevel.Debug);
             }
             catch (Exception ex)
             {
-               FailureMessage = string.Format("Error was encountered writing patient: {0}", ex.Message);
-               logger.LogMessage(FailureMessage, Logger.ELogLevel.Error);
-               logger.LogMessage(string.Format("{0}: {1}", FailureMessage, ex.StackTrace), Logger.ELogLevel.Debug);
+               failureMessage = string.Format("Error was encountered writing patient: {0}", ex.Message);
+               logger.LogMessage(failureMessage, Logger.ELogLevel.Error);
+               logger.LogMessage(string.Format("{0}: {1}", failureMessage, ex.StackTrace), Logger.ELogLevel.Debug);
             }
          }
          conn.Close();

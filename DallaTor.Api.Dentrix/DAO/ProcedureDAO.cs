@@ -260,9 +260,9 @@ WHERE
 				trans.ClaimPrimStatusString = Convert.ToString(dbReader["authstatusstring"]).Trim();
 
 				trans.PrimSecAuthEst = Convert.ToDecimal(dbReader["amtsecpreauthdollar"]);
-				decimal sa = Convert.ToDecimal(dbReader["amtsecpreauthcents"]);
-				if (sa > 0)
-					trans.PrimSecAuthEst += sa / 100;
+				decimal secondaryCents = Convert.ToDecimal(dbReader["amtsecpreauthcents"]);
+				if (secondaryCents > 0)
+					trans.PrimSecAuthEst += secondaryCents / 100;
 
 				trans.ClaimSecStatus = Convert.ToInt32(dbReader["secauthstatus"]);
 				trans.ClaimSecStatusString = Convert.ToString(dbReader["secauthstatusstring"]).Trim();
@@ -277,16 +277,16 @@ WHERE
 				trans.PaidPrimary = Convert.ToDecimal(dbReader["amtpriminspaid"]);
 				trans.PaidSecondary = Convert.ToDecimal(dbReader["amtsecinspaid"]);
 
-				int ts = Convert.ToInt32(dbReader["toothrangestart"]);
-				int te = Convert.ToInt32(dbReader["toothrangeend"]);
+				int toothStart = Convert.ToInt32(dbReader["toothrangestart"]);
+				int toothEnd = Convert.ToInt32(dbReader["toothrangeend"]);
 
-				if (ts == te)
+				if (toothStart == toothEnd)
 				{
-					trans.Tooth = ts.ToString();
+					trans.Tooth = toothStart.ToString();
 				}
 				else
 				{
-					trans.ToothRange = string.Format("{0}-{1}", ts, te);
+					trans.ToothRange = string.Format("{0}-{1}", toothStart, toothEnd);
 				}
 
 				trans.Surface = string.Empty;

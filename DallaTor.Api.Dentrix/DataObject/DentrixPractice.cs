@@ -10,17 +10,17 @@ namespace DallaTor.Dentrix.DataObject
 {
 	public class DentrixPractice : IDataQueryable
 	{
-		private const string GetPracticeData_Query = "select 1 as idnum, automodifiedtimestamp, rscid, practicename, street1, street2, city, state, zipcode, phone, phoneext, title from admin.rsc where rsctype = 0";
+		private const string GetPracticeDataQuery = "select 1 as idnum, automodifiedtimestamp, rscid, practicename, street1, street2, city, state, zipcode, phone, phoneext, title from admin.rsc where rsctype = 0";
 		private static object logger = Logger.GetLogger(typeof(DentrixPractice));
 
 		public string GetLastModDateSelect(DateTime lastModTime, List<Tuple<string, object>> queryParams)
 		{
-			return GetPracticeData_Query;
+			return GetPracticeDataQuery;
 		}
 
 		public string GetMinMaxSelectQuery(int min, int max)
 		{
-			return GetPracticeData_Query;
+			return GetPracticeDataQuery;
 		}
 
 		public DataObjectBase Populate(IDataReader rdr)

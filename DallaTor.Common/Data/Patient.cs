@@ -45,7 +45,7 @@ namespace DallaTor.Common.Data
         public string Notes { get; set; }
         public string PrivacyFlags { get; set; }
 
-        public bool IsInsuranceSubcscriber { get; set; }
+        public bool IsInsuranceSubscriber { get; set; }
 
         public override T GetDto<T>() 
         {
@@ -62,7 +62,7 @@ namespace DallaTor.Common.Data
             dto.firstvisitdate = FirstVisitDate;
             dto.gender = (byte)Gender;
             dto.guarid = ResponsiblePartyID;
-            dto.isinssubscriber = IsInsuranceSubcscriber;
+            dto.isinssubscriber = IsInsuranceSubscriber;
             dto.lastname = LastName;
             dto.lastvisistdate = LastVisitDate;
             dto.middlename = MI;
