@@ -13,9 +13,9 @@ namespace DallaTor.Dentrix.DataObject
         public DentrixDefaultScheduleRecord()
         {
             times = new Dictionary<DayOfWeek, List<string>>();
-            foreach (var val in Enum.GetValues(typeof(System.DayOfWeek)))
+            foreach (DayOfWeek day in Enum.GetValues(typeof(DayOfWeek)))
             {
-                times[(DayOfWeek)val] = new List<string>();
+                times[day] = new List<string>();
             }
         }
         public override T GetDto<T>()
@@ -28,7 +28,7 @@ namespace DallaTor.Dentrix.DataObject
             List<ScheduleData> ret = new List<ScheduleData>();
             foreach (var entry in times.Keys)
             {
-                var d = new ScheduleData()
+                var schedule = new ScheduleData()
                 {
                     automodifiedtimestamp = this.automodifiedtimestamp,
                     ResourceId = ResourceId,
@@ -40,8 +40,8 @@ namespace DallaTor.Dentrix.DataObject
                     Available = true
                 };
 
-                d.Id = converter.GetIdFromDate(type, ResourceId, DateTime.MinValue, d.DayOfWeek);
-                ret.Add(d);
+                schedule.Id = converter.GetIdFromDate(type, ResourceId, DateTime.MinValue, schedule.DayOfWeek);
+                ret.Add(schedule);
             }
             return ret;
         }
