@@ -31,12 +31,12 @@ namespace DallaTor.Common.DTO
         public List<Phone> phonenumbers { get; set; }
         public List<string> emails { get; set; }
 
-        private bool ShouldSerializeAddresses()
+        public bool ShouldSerializeaddresses()
         {
             return this.addresses.Count > 0;
         }
 
-        private bool ShouldSerializePhones()
+        public bool ShouldSerializephonenumbers()
         {
             return this.phonenumbers.Count > 0;
         }

@@ -62,6 +62,7 @@ namespace DallaTor.Common.Data
         {
             var returnVal = new InsuranceCarrierDto
             {
+                automodifiedtimestamp = automodifiedtimestamp,
                 CarrierID = CarrierID,
                 InsuranceType = InsuranceType,
                 CarrierName = CarrierName,

@@ -68,7 +68,7 @@ namespace DallaTor.Common.Data
             provider.ProviderClass = ProviderClass;
             provider.ProviderId = ProviderID;
             provider.ProviderType = (int)ProviderType;
-            provider.IsInactive = IsInactive;
+            provider.IsInactive |= IsInactive;
             if (!string.IsNullOrWhiteSpace(Email))
             {
                 provider.EmailAdresses.Add(Email.Trim());

@@ -33,20 +33,20 @@ namespace DallaTor.Logging
         /// <summary>
         /// Check if we should write the log, based on the level
         /// </summary>
-        static bool IsLogLevelEnabled(ELogLevel level)
+        static bool IsLogLevelEnabled(ELogLevel level, Object logger)
         {
             switch (level)
             {
                 case ELogLevel.Debug:
-                    return ((ILog)_log).IsDebugEnabled;
+                    return ((ILog)logger).IsDebugEnabled;
                 case ELogLevel.Error:
-                    return ((ILog)_log).IsErrorEnabled;
+                    return ((ILog)logger).IsErrorEnabled;
                 case ELogLevel.Fatal:
-                    return ((ILog)_log).IsFatalEnabled;
+                    return ((ILog)logger).IsFatalEnabled;
                 case ELogLevel.Info:
-                    return ((ILog)_log).IsInfoEnabled;
+                    return ((ILog)logger).IsInfoEnabled;
                 case ELogLevel.Warn:
-                    return ((ILog)_log).IsWarnEnabled;
+                    return ((ILog)logger).IsWarnEnabled;
             }
             return false;   // default
         }
@@ -78,7 +78,7 @@ namespace DallaTor.Logging
                     default:
                         return;
                 }
-                File.AppendAllText(logFilePath, logText);
+                File.AppendAllText(logFilePath, logText + Environment.NewLine);
             }
             catch (Exception ex)
             {
@@ -128,7 +128,7 @@ namespace DallaTor.Logging
         static public void Log(object log, string logText, ELogLevel level = ELogLevel.Error)
         {
             ConfigureLogging();
-            if (IsLogLevelEnabled(level))
+            if (IsLogLevelEnabled(level, log))
             {
                 WriteLog(log, logText, level);
             }
@@ -153,7 +153,7 @@ namespace DallaTor.Logging
             {
                 ConfigureLogging();
 
-                if (IsLogLevelEnabled(eLevel))
+                if (IsLogLevelEnabled(eLevel, _log))
                 {
                     WriteLog(_log, logText, eLevel);
                 }

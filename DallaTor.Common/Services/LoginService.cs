@@ -46,7 +46,7 @@ namespace DallaTor.Common.Services
                 }
                 else
                 {
-                    var chooseLocationForm = new ChooseLocationForm();
+                    using var chooseLocationForm = new ChooseLocationForm();
                     chooseLocationForm.Locations = getNewLoginResult.Result.DentrixConnectors;
                     var showFormResult = chooseLocationForm.ShowDialog();
 
@@ -86,7 +86,7 @@ namespace DallaTor.Common.Services
                 {
                     Logger.Log(logger, "Launching Clinic Map to Connector Dialog", Logger.ELogLevel.Info);
 
-                    var mapClinicForm = new MapClinicToConnectorForm();
+                    using var mapClinicForm = new MapClinicToConnectorForm();
                     mapClinicForm.Locations = getNewLoginResult.Result.DentrixConnectors;
                     mapClinicForm.SetClinics(clinicList);
 
@@ -166,7 +166,7 @@ namespace DallaTor.Common.Services
         {
             Logger.Log(logger, "Launching Login Form", Logger.ELogLevel.Info);
 
-            var loginForm = new ObdaNiaLoginForm();
+            using var loginForm = new ObdaNiaLoginForm();
             var showFormResult = DialogResult.OK;
             int attempt = 0;
 

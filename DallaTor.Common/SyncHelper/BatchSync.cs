@@ -51,7 +51,7 @@ namespace DallaTor.Common.SyncHelper
             _timer.AutoReset = false;
             _timer.Interval = new Random().Next(500, 3500);
             _timer.Elapsed += Timer_Elapsed;
-            int.TryParse(_configurationLoader.GetSetting("BatchSize"), out batchSize);
+            if (int.TryParse(_configurationLoader.GetSetting("BatchSize"), out int configuredBatchSize)) batchSize = configuredBatchSize;
             _webAssistant = new WebAssistant(_configurationLoader);
             _dtmStartTime = syncStartTime;
         }
