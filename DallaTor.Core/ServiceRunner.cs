@@ -863,7 +863,7 @@ namespace DallaTor.Core
             where T : BaseDTO
         {
             string objectString = JsonHelper.ToJson(p);
-            return hasher.ComputeHash(Encoding.ASCII.GetBytes(objectString));
+            return hasher.ComputeHash(Encoding.UTF8.GetBytes(objectString));
         }
 
         private void ProcessResult<T, Y>(EDataTypes dataType, BatchSync batcher, ApiResponse result)

@@ -712,7 +712,7 @@ namespace DallaTor.Data
             string inputString = input is string ? input as string : JsonHelper.ToJson(input);
 
             // Convert the input string to a byte array and compute the hash.
-            byte[] data = hasher.ComputeHash(Encoding.ASCII.GetBytes(inputString));
+            byte[] data = hasher.ComputeHash(Encoding.UTF8.GetBytes(inputString));
 
             return BitConverter.ToString(data).Replace("-", string.Empty);
 

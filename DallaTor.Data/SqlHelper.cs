@@ -67,8 +67,11 @@ namespace DallaTor.Data
 				if (range.Success)
 				{
 					parsedDateTime = DateTime.Today;
-					DateTime.TryParse(range.Groups[1].Value, out parsedDateTime);
-					return true;
+					if (DateTime.TryParse(range.Groups[1].Value, out DateTime parsedDate))
+					{
+						parsedDateTime = parsedDate;
+						return true;
+					}
 				}
 			}
 			return false;
@@ -159,9 +162,9 @@ namespace DallaTor.Data
 		public object ExecuteScalarQuery(IDbConnection dbConnection, string queryText, List<Tuple<string, object>> queryParams)
 		{
 			object result = null;
+			bool closeConnection = false;
 			try
 			{
-				bool closeConnection = false;
 				if (dbConnection.State != ConnectionState.Open)
 				{
 					dbConnection.Open();
@@ -187,6 +190,10 @@ namespace DallaTor.Data
 			catch (Exception ex)
 			{
 				Logger.Log(logger, string.Format("Unable to execute scaler command(execute)[{0}]: {1}", queryText, ex.Message), Logger.ELogLevel.Error);
+				if (closeConnection)
+				{
+					dbConnection.Close();
+				}
 				throw;
 			}
 			return result;
@@ -237,13 +244,13 @@ namespace DallaTor.Data
 			catch (OdbcException odbcEx)
 			{
 				Logger.Log(logger, string.Format("Unhandled OdbcException executing query[{0},{1}]: {2}", odbcEx.ErrorCode, odbcEx.Message, EncryptionHelper.ProtectString(queryText)), Logger.ELogLevel.Error);
-				Logger.Log(logger, string.Format("Unhandled OdbcException executing query, param count: {0}", queryParams.Count), Logger.ELogLevel.Info);
+				Logger.Log(logger, string.Format("Unhandled OdbcException executing query, param count: {0}", queryParams?.Count ?? 0), Logger.ELogLevel.Info);
 				throw;
 			}
 			catch (Exception ex)
 			{
 				Logger.Log(logger, string.Format("Unhandled Exception executing query[{0}]: {1}", ex.Message, EncryptionHelper.ProtectString(queryText)), Logger.ELogLevel.Error);
-				Logger.Log(logger, string.Format("Unhandled Exception executing query, param count: {0}", queryParams.Count), Logger.ELogLevel.Info);
+				Logger.Log(logger, string.Format("Unhandled Exception executing query, param count: {0}", queryParams?.Count ?? 0), Logger.ELogLevel.Info);
 				throw;
 			}
 			return list;
