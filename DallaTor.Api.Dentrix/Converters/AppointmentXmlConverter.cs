@@ -101,7 +101,7 @@ namespace DallaTor.Dentrix.Converters
                         {
                             xmlAppt.ProcCodeList = new List<AppointmentProcedureAttachmentXml>();
                         }
-                        if (xmlAppt.ProcCodeList?.FirstOrDefault(c => c.Type == 0 && c.Id == procid) == null)
+                        if (xmlAppt.ProcCodeList?.FirstOrDefault(c => c.Type == 1 && c.Id == procid) == null)
                         {
                             xmlAppt.ProcCodeList.Add(new AppointmentProcedureAttachmentXml
                             {

@@ -209,7 +209,7 @@ from
                 {
                     var noteText = Convert.ToString(dbReader["notetext"]);
                     var phone = (noteText != null && string.IsNullOrWhiteSpace(noteText) ? String.Empty : noteText.Split("\r\n".ToArray()).FirstOrDefault().TrimStart().Trim());
-                    var email = (noteText != null && string.IsNullOrWhiteSpace(noteText) ? String.Empty : noteText.Split("\r\n".ToArray()).LastOrDefault().TrimStart().Trim());
+                    var email = (noteText != null && string.IsNullOrWhiteSpace(noteText) ? String.Empty : noteText.Split("\r\n".ToArray()).Skip(1).LastOrDefault()?.TrimStart().Trim());
                     if (!String.IsNullOrWhiteSpace(phone))
                     {
                         appt.NewPatientInfo.PhoneNumbers.Add(new Phone()

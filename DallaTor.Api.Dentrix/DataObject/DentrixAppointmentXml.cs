@@ -17,7 +17,7 @@ namespace DallaTor.Dentrix.DataObject
 
 		[XmlElement("ApptDate")]
 		public string AppointmentDateString { 
-			get { return AppointmentDate.HasValue ? AppointmentDate.Value.ToUniversalTime().ToString("yyyy-MM-dd") : string.Empty; }
+			get { return AppointmentDate.HasValue ? AppointmentDate.Value.ToString("yyyy-MM-dd") : string.Empty; }
 			set { AppointmentDate = DateTime.Parse(value); }
 		}
 

@@ -60,7 +60,7 @@ namespace DallaTor.Dentrix.DentrixAPI
 			string returnValue = defaultValue;  // default value.
 			RegistryKey regKey = null; try {
 				string hive = DENTRIX_REGISTRY_KEY + section;
-				RegistryKey baseKey = RegistryKey.OpenBaseKey(localMachine ? RegistryHive.LocalMachine : RegistryHive.CurrentUser, RegistryView.Registry32);
+				using RegistryKey baseKey = RegistryKey.OpenBaseKey(localMachine ? RegistryHive.LocalMachine : RegistryHive.CurrentUser, RegistryView.Registry32);
 				regKey = baseKey.OpenSubKey(hive);
 				if(regKey != null)
 				{

@@ -4,8 +4,8 @@ namespace DallaTor.Dentrix.DentrixAPI
 {
 	public class DentrixDataException : Exception
 	{
-		public DentrixDataException(string message)
-			: base(message)
+		public DentrixDataException(string message, Exception innerException = null)
+			: base(message, innerException)
 		{
 		}
 	}

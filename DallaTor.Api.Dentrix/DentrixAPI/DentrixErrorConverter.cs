@@ -366,7 +366,7 @@ namespace DallaTor.Dentrix.DentrixAPI
 					returnError = "Not a valid percent value. Value must be between 0-100.";
 					break;
 			}
-			throw new DentrixDataException(string.Format("{0}: {1}", dbException.ErrorCode, returnError));
+			throw new DentrixDataException(string.Format("{0}: {1}", returnCode, returnError), dbException);
 		}
 	}
 }
