@@ -633,7 +633,7 @@ namespace DallaTor.Core
                     {
                         Thread.Sleep(random.Next(100, 1000));
 
-	                    ApiResponse resp = this.GetDataByType(dataType, string.Format("{0};{1}", rngId, rngId + querySize));
+	                    ApiResponse resp = this.GetDataByType(dataType, string.Format("{0};{1}", rngId, rngId + querySize - 1));
 
 	                    ProcessResultByType(dataType, batcher, resp);
 	                    rngId += querySize;
